@@ -1,0 +1,23 @@
+namespace Galladex.Transport
+{
+    /// <summary>
+    /// Class to validate socket addresses
+    /// </summary>
+    public static class PortValidationHelper
+    {
+        /// <summary>
+        /// Validates a port number specified for a host
+        /// </summary>
+        /// <param name="port">Port number to validate</param>
+        /// <returns>True, if specified port number is valid in context of a host</returns>
+        public static bool ValidateHostPort(int port)
+        {
+            return (port >= 0 && port <= 65535);
+        }
+
+        public static bool ValidatePeerPort(int port)
+        {
+            return (port > 0 && port <= 65535);
+        }
+    }
+}
