@@ -1,0 +1,135 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Galladex.Transport;
+using Galladex.Transport.UDP;
+using Galladex.Transport.WebSocket;
+using Xunit;
+using UdpClient = Galladex.Transport.UDP.UdpClient;
+
+namespace Galladex.Tests;
+
+public class WebSocketClientTests
+{
+    // A small WebSocket server on 127.0.0.1: answers "ping" with "pong", ignores "silent", and can push a message.
+    private sealed class EchoServer : IDisposable
+    {
+        private readonly HttpListener listener = new();
+        public System.Net.WebSockets.WebSocket? Socket;
+        public readonly TaskCompletionSource Accepted = new();
+        public int Port { get; }
+
+        public EchoServer()
+        {
+            Port = FreePort();
+            listener.Prefixes.Add($"http://127.0.0.1:{Port}/");
+            listener.Start();
+            _ = Task.Run(ServeAsync);
+        }
+
+        private async Task ServeAsync()
+        {
+            var context = await listener.GetContextAsync();
+            Socket = (await context.AcceptWebSocketAsync("json")).WebSocket;
+            Accepted.SetResult();
+            var buffer = new byte[4096];
+            while (Socket.State == System.Net.WebSockets.WebSocketState.Open)
+            {
+                var result = await Socket.ReceiveAsync(buffer, CancellationToken.None);
+                if (result.MessageType == System.Net.WebSockets.WebSocketMessageType.Close)
+                    await Socket.CloseOutputAsync(System.Net.WebSockets.WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+                if (Encoding.UTF8.GetString(buffer, 0, result.Count) == "ping")
+                    await Send("pong");
+            }
+        }
+
+        public Task Send(string text) =>
+            Socket!.SendAsync(Encoding.UTF8.GetBytes(text), System.Net.WebSockets.WebSocketMessageType.Text, true, CancellationToken.None);
+
+        public void Dispose() => listener.Close();
+    }
+
+    private static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    [Fact]
+    public async Task ConnectReceiveRequestAndTimeout()
+    {
+        using var server = new EchoServer();
+        var client = new WebSocketClient();
+        var states = new List<bool>();
+        var received = new List<string>();
+        client.IsConnectedChanged += (s, e) => { lock (states) states.Add(e.Value); };
+        client.MessageReceived += (s, e) => { lock (received) received.Add(e.Value); };
+
+        await client.ConnectAsync(new Uri($"ws://127.0.0.1:{server.Port}/"), "json");
+        await server.Accepted.Task;
+        Assert.True(client.IsConnected);
+        Assert.Equal(new[] { true }, states);
+
+        await server.Send("hello");
+        await WaitFor(() => received.Contains("hello"));
+
+        await client.SendMessageWithResponseTimeoutAsync("ping", 2000);
+        await WaitFor(() => received.Contains("pong"));
+
+        await Assert.ThrowsAsync<TimeoutException>(() => client.SendMessageWithResponseTimeoutAsync("silent", 300));
+        await WaitFor(() => !client.IsConnected);
+        Assert.Equal(new[] { true, false }, states);
+        await client.DisconnectAsync();
+    }
+
+    [Fact]
+    public async Task ConnectWithNothingListeningFails()
+    {
+        var client = new WebSocketClient();
+        await Assert.ThrowsAnyAsync<Exception>(() => client.ConnectAsync(new Uri($"ws://127.0.0.1:{FreePort()}/"), "json", 2000));
+        Assert.False(client.IsConnected);
+    }
+
+    internal static async Task WaitFor(Func<bool> condition, int timeoutMs = 5000)
+    {
+        var until = DateTime.Now.AddMilliseconds(timeoutMs);
+        while (!condition())
+        {
+            if (DateTime.Now > until) throw new TimeoutException("condition not met in time");
+            await Task.Delay(20);
+        }
+    }
+}
+
+public class UdpClientTests
+{
+    [Fact]
+    public async Task MulticastDatagramReachesOtherClientOnLoopback()
+    {
+        var loopback = NetworkInformation.GetLoopbackAdapter();
+        var address = NetworkInformation.GetAdapterIPAddress(loopback);
+        Assert.Equal(IPAddress.Loopback, address);
+
+        var group = IPAddress.Parse("224.0.0.251");
+        using var sender = new UdpClient(new IPEndPoint(address, 5353), 5353);
+        using var receiver = new UdpClient(new IPEndPoint(address, 5353), 5353);
+        var got = new TaskCompletionSource<UdpDataTransferEventArgs>();
+        byte[] payload = Encoding.ASCII.GetBytes("mdns-test-" + Guid.NewGuid());
+        receiver.DataReceived += (s, e) => { if (e.Buffer.SequenceEqual(payload)) got.TrySetResult(e); };
+        sender.Connect(false);
+        receiver.Connect(false);
+        sender.JoinMulticastGroup(group);
+        receiver.JoinMulticastGroup(group);
+
+        int sent = await sender.SendAsync(new IPEndPoint(group, 5353), payload);
+
+        var e = await got.Task.WaitAsync(TimeSpan.FromSeconds(5));
+        Assert.Equal(payload.Length, sent);
+        Assert.Equal(payload.Length, e.BytesTransferred);
+        Assert.Equal(IPAddress.Loopback, e.RemoteEP.Address);
+        Assert.Equal(5353, e.RemoteEP.Port);
+    }
+}
