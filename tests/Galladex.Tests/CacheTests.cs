@@ -1,0 +1,115 @@
+using System.Collections.Concurrent;
+using System.Net;
+using Galladex.Discovery.MDNS;
+using Xunit;
+
+namespace Galladex.Tests;
+
+public class CacheTests
+{
+    private static readonly DomainName Service = "_roadielink._tcp.local";
+
+    // Collects what the cache asks for instead of sending it
+    private sealed class SentMessages : IDispatcherService
+    {
+        public readonly ConcurrentQueue<Message> Messages = new();
+        public Task<int> DispatchMessageAsync(Message message, bool checkDuplicate = true, IPEndPoint? recipient = null)
+        {
+            Messages.Enqueue(message);
+            return Task.FromResult(1);
+        }
+    }
+
+    private static Message Response(string name, string address, uint ttl, bool authoritative = true)
+    {
+        DomainName instance = $"{name}._roadielink._tcp.local", host = $"{name}.local";
+        var message = new Message { QR = true, AA = authoritative };
+        message.AnswerRRs.Add(new ResourceRecord(Service, ttl, new PTRRecord(instance)));
+        message.AdditionalRRs.Add(new ResourceRecord(instance, ttl, new SRVRecord(0, 0, 443, host), true));
+        message.AdditionalRRs.Add(new ResourceRecord(instance, ttl, new TXTRecord(new[] { "txtvers=1" }), true));
+        message.AdditionalRRs.Add(new ResourceRecord(host, ttl, new ARecord(IPAddress.Parse(address)), true));
+        return message;
+    }
+
+    private static (Cache, List<ResolvedServiceInstance>, List<ResolvedServiceInstance>, SentMessages) NewCache()
+    {
+        var sent = new SentMessages();
+        var cache = new Cache(new MessageDispatcher(sent)) { Services = new[] { Service } };
+        cache.SetLoggingLevel(Galladex.Utilities.Logging.LogLevel.Warning);
+        var resolved = new List<ResolvedServiceInstance>();
+        var removed = new List<ResolvedServiceInstance>();
+        cache.ResolvedServiceInstance += (s, e) => { lock (resolved) resolved.Add(e.ServiceInstance); };
+        cache.RemovedServiceInstance += (s, e) => { lock (removed) removed.Add(e.ServiceInstance); };
+        return (cache, resolved, removed, sent);
+    }
+
+    [Fact]
+    public async Task ResponseResolvesInstanceAndNonAuthoritativeIsIgnored()
+    {
+        var (cache, resolved, _, sent) = NewCache();
+
+        cache.AddOrUpdate(Response("ix-demo", "127.0.0.2", 4500, authoritative: false));
+        Assert.False(cache.ContainsKey(Service));
+
+        cache.AddOrUpdate(Response("ix-demo", "127.0.0.2", 4500));
+        await WebSocketClientTests.WaitFor(() => resolved.Count > 0);
+
+        var instance = Assert.Single(resolved);
+        Assert.Equal("ix-demo", instance.HostName);
+        Assert.Equal("_roadielink._tcp.local", instance.AdvertisedService);
+        Assert.Equal(IPAddress.Parse("127.0.0.2"), Assert.Single(instance.Addresses));
+        Assert.Equal(443, instance.Port);
+        Assert.Equal("ix-demo", Assert.Single(cache.GetResolvedServiceInstances(Service)).HostName);
+        // the missing NSEC records were asked for before the instance was taken as complete
+        Assert.Contains(sent.Messages, m => m.Questions.Any(q => q.QTYPE == QType.NSEC && q.QNAME == "ix-demo._roadielink._tcp.local"));
+    }
+
+    [Fact]
+    public async Task GoodbyeAndExpiryRemoveInstances()
+    {
+        var (cache, resolved, removed, _) = NewCache();
+        cache.AddOrUpdate(Response("ix-demo", "127.0.0.2", 4500));
+        cache.AddOrUpdate(Response("vzx-demo", "127.0.0.3", 4));
+        await WebSocketClientTests.WaitFor(() => resolved.Count == 2);
+
+        cache.AddOrUpdate(Response("ix-demo", "127.0.0.2", 0));
+
+        bool Removed(string name) { lock (removed) return removed.Any(r => r.FQDN == $"{name}._roadielink._tcp.local"); }
+        await WebSocketClientTests.WaitFor(() => Removed("ix-demo") && Removed("vzx-demo"), 10000);
+        Assert.Empty(cache.GetResolvedServiceInstances(Service));
+    }
+
+    [Fact]
+    public async Task ProfileAnswersLeaveOutKnownAnswersAndConflictsRename()
+    {
+        var sent = new SentMessages();
+        var profile = new Galladex.Discovery.MDNS.ServiceProfile("ix-demo", "_roadielink._tcp.local", "ix-demo.local", 443, new[] { IPAddress.Loopback }, new[] { "a=1" })
+        {
+            Dispatcher = new MessageDispatcher(sent)
+        };
+        var ptr = profile.Resources.Single(r => r.NAME == Service);
+
+        var known = new Message();
+        known.AddQuestion(new Question(Service, QType.PTR, QClass.IN, false));
+        known.AddKnownAnswers(new[] { new ResourceRecord(Service, 4500, ptr.RDATA) });
+        profile.AnswerQuestions(known);
+
+        var query = new Message();
+        query.AddQuestion(new Question(Service, QType.PTR, QClass.IN, false));
+        query.AddKnownAnswers(new[] { new ResourceRecord(Service, 100, ptr.RDATA) });   // less than half the TTL left: answer again
+        profile.AnswerQuestions(query);
+
+        await WebSocketClientTests.WaitFor(() => sent.Messages.Count == 1);
+        await Task.Delay(300);   // both answers would be sent by now
+        var answer = Assert.Single(sent.Messages);
+        Assert.Equal(ptr, Assert.Single(answer.AnswerRRs));
+        Assert.Contains(answer.AdditionalRRs, r => r.RDATA is SRVRecord && r.NAME == "ix-demo._roadielink._tcp.local");
+        Assert.Contains(answer.AdditionalRRs, r => r.RDATA is ARecord);
+
+        profile.ResolveConflicts(answer.AnswerRRs.Concat(answer.AdditionalRRs));   // our own records: no conflict
+        Assert.Equal("ix-demo", profile.InstanceName);
+        profile.ResolveConflicts(new[] { new ResourceRecord("ix-demo._roadielink._tcp.local", 120, new SRVRecord(0, 0, 80, "other.local"), true) });
+        Assert.Equal("ix-demo (2)", profile.InstanceName);
+        await WebSocketClientTests.WaitFor(() => sent.Messages.Any(m => m.AnswerRRs.Any(r => r.NAME == "ix-demo (2)._roadielink._tcp.local")));
+    }
+}
