@@ -95,6 +95,7 @@ public sealed class RoadieLinkDevice : IAsyncDisposable
             var profile = new ServiceProfile(HostName, ServiceType, 443, new[] { Address });
             discovery.Advertise(profile);
             mdns.Start();
+            discovery.Announce(profile);
         }
         Console.WriteLine($"{HostName}: serving ws://{Address}:80{Path} and wss://{Address}:443{Path}{(advertise ? $", advertised as {HostName}.{ServiceType}.local" : "")}");
     }

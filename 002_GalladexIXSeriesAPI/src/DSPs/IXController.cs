@@ -794,7 +794,7 @@ namespace Galladex.IXSeriesAPI
         /// <returns></returns>
         public async Task SetCollectedErrorHold(bool value)
         {
-            await this.controller.SendCommand("setIsCollectedErrorHold", new c<bool>(value));
+            await this.controller.SendCommand("setIsCollectedErrorHold", new { value });
         }
         /// <summary>
         /// Reset the collected error
@@ -802,7 +802,7 @@ namespace Galladex.IXSeriesAPI
         /// <returns></returns>
         public async Task ResetCollectedError()
         {
-            await this.controller.SendCommand("resetCollectedError");
+            await this.controller.SendCommand("resetCollectedError", null);
         }
         private IXFaultMaskProperty GetMask(DeviceStateFlags flag)
         {

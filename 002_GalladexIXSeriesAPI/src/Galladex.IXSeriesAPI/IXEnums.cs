@@ -175,3 +175,146 @@ public enum DeviceStateFlags
     User9,
     User10,
 }
+
+/// <summary>
+/// IX models; the description is the device's "device/model" string (8-channel models contain ":8")
+/// </summary>
+public enum Model
+{
+    [Description("IX-4:4")]
+    IX4x4,
+    [Description("IX-8:8")]
+    IX8x8
+}
+
+public enum SampleRates
+{
+    [Description("SR_48")]
+    Sr48,
+    [Description("SR_96")]
+    Sr96
+}
+
+public enum DspPolarity
+{
+    [Description("NON_INVERTING")]
+    NonInverting,
+    [Description("INVERTING")]
+    Inverting
+}
+
+public enum NetworkMode
+{
+    [Description("NM_GLITCHFREE")]
+    NmGlitchfree,
+    [Description("NM_TRANSPARENT")]
+    NmTransparent
+}
+
+public enum PresetSlotName
+{
+    [Description("SLOT_1")]
+    Slot1,
+    [Description("SLOT_2")]
+    Slot2,
+    [Description("SLOT_3")]
+    Slot3,
+    [Description("SLOT_4")]
+    Slot4,
+    [Description("SLOT_5")]
+    Slot5,
+    [Description("SLOT_6")]
+    Slot6,
+    [Description("SLOT_7")]
+    Slot7,
+    [Description("SLOT_8")]
+    Slot8
+}
+
+public enum MicInputStateFlags
+{
+    Error,
+    Warning,
+    Clip,
+    PilotFail
+}
+
+public enum NetInputStateFlags
+{
+    Error,
+    Warning,
+    Clip,
+    PilotFail,
+    InterfaceError,
+    DantePrimaryFail,
+    DanteSecondaryFail
+}
+
+/// <summary>
+/// Indices into "device/supermeter/vus"
+/// </summary>
+public enum IXVuMeterChannelLayout
+{
+    DspAGC_MicInput,
+    DspAGC_NetInput,
+    DspCompressor_MicInput,
+    DspCompressor_NetInput,
+    DspNoiseGate_MicInput,
+    DspNoiseGate_NetInput
+}
+
+public enum SignalGeneratorType
+{
+    [Description("SINE")]
+    Sine,
+    [Description("PINK_NOISE")]
+    PinkNoise,
+    [Description("WHITE_NOISE")]
+    WhiteNoise
+}
+
+public enum NetOutputInputRoute
+{
+    [Description("MIC_1")]
+    Mic1,
+    [Description("MIC_2")]
+    Mic2,
+    [Description("MIC_3")]
+    Mic3,
+    [Description("MIC_4")]
+    Mic4,
+    [Description("MIX_1")]
+    Mix1,
+    [Description("MIX_2")]
+    Mix2,
+    [Description("MIX_3")]
+    Mix3,
+    [Description("MIX_4")]
+    Mix4
+}
+
+public enum FailoverMode
+{
+    [Description("OFF")]
+    Off,
+    [Description("PILOT")]
+    Pilot,
+    [Description("SIGNAL")]
+    Signal
+}
+
+public enum DspUserSuperEqType
+{
+    [Description("PARAM_EQ")]
+    ParamEq,
+    [Description("LOW_SHELF")]
+    LowShelf,
+    [Description("HIGH_SHELF")]
+    HighShelf,
+    [Description("LOWPASS")]
+    Lowpass,
+    [Description("HIGHPASS")]
+    Highpass,
+    [Description("ALLPASS")]
+    Allpass
+}

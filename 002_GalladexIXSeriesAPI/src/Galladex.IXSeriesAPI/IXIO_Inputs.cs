@@ -1,3 +1,4 @@
+using DspInputProcessingConfig = Galladex.VZXSeriesAPI.DspInputProcessingConfig;
 using Galladex.Utilities;
 using System.ComponentModel;
 

@@ -1,4 +1,3 @@
-using Galladex.Utilities.Interfaces;
 
 namespace Galladex.IXSeriesAPI
 {

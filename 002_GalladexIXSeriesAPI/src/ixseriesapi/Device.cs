@@ -178,8 +178,10 @@ namespace Galladex.IXSeriesAPI
                     switch (v)
                     {
                         case "48kHz":
+                        case "SR_48":
                             return SampleRates.Sr48.GetDescription();
                         case "96kHz":
+                        case "SR_96":
                             return SampleRates.Sr96.GetDescription();
                         default:
                             throw new ArgumentException("Invalid sample rate value. Allowed values are '48kHz' and '96kHz' ", nameof(v));

@@ -1,3 +1,4 @@
+using DspHipassSlopeType = Galladex.VZXSeriesAPI.DspHipassSlopeType;
 using Galladex.Utilities;
 
 namespace Galladex.IXSeriesAPI;

@@ -1,3 +1,4 @@
+using DspUserEqType = Galladex.VZXSeriesAPI.DspUserEqType;
 using Galladex.Utilities;
 
 namespace Galladex.IXSeriesAPI;

@@ -1,3 +1,4 @@
+using FxIdx = Galladex.VZXSeriesAPI.FxIdx;
 using Galladex.Utilities;
 
 namespace Galladex.IXSeriesAPI;

@@ -1,3 +1,4 @@
+using GpioMode = Galladex.VZXSeriesAPI.GpioMode;
 using Galladex.Utilities;
 
 namespace Galladex.IXSeriesAPI;

@@ -1,0 +1,165 @@
+using Galladex.IXSeriesAPI;
+using Galladex.Utilities;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static Galladex.Tests.WebSocketClientTests;
+
+namespace Galladex.Tests;
+
+public class IXControllerTests
+{
+    private static async Task<IXController> Connected(string address, List<string> statuses)
+    {
+        var ix = new IXController(Model.IX4x4) { StaticIpAddress = address, AutoReconnect = false };
+        ix.DeviceStatusChanged += (s, e) => { lock (statuses) statuses.Add(e.Value); };
+        await ix.ConnectAsync();
+        await WaitFor(() => ix.Device.Name.GetValue() != null);
+        return ix;
+    }
+
+    [Fact]
+    public async Task ConnectsByStaticIpSynchronisesAndPollsChanges()
+    {
+        await using var device = await StandIn.Start("ix.json", "ix-static", "127.0.0.11");
+        var statuses = new List<string>();
+        var names = new List<string>();
+        var fxLevels = new List<IndexedEventArgs<float>>();
+        var ix = new IXController(Model.IX4x4) { StaticIpAddress = "127.0.0.11", AutoReconnect = false };
+        ix.DeviceStatusChanged += (s, e) => { lock (statuses) statuses.Add(e.Value); };
+        ix.Device.Channel[0].Name.ValueChanged += (s, e) => { lock (names) names.Add(e.Value); };
+        ix.Device.MicInput[1].FxSendLevel.ValueChangedWithIndex += (s, e) => { lock (fxLevels) fxLevels.Add(e); };
+
+        await ix.ConnectAsync();
+        await WaitFor(() => ix.Device.Name.GetValue() == "IX demo");
+
+        Assert.True(ix.IsConnected);
+        Assert.Contains("Attempting to connect to 127.0.0.11", statuses);
+        Assert.Contains("Connected to 127.0.0.11", statuses);
+        Assert.Equal("IX-4:4", ix.Device.Model.GetValue());
+        Assert.Equal(-10.5f, ix.Device.MicInput[0].Level.GetValue());
+        Assert.Equal("48kHz", ix.Device.SampleRate.ToString());
+
+        device.Set("device/channel/0/name", "Stage left");
+        device.Set("device/fx/inputLevel", new JArray(0.0, -3.5, -10.0, -20.0));
+
+        await WaitFor(() => names.Contains("Stage left"));
+        await WaitFor(() => fxLevels.Any(e => e.Index == 1 && e.Value == -3.5f));
+        Assert.Equal(new[] { "Channel 1", "Stage left" }, names);
+        Assert.Equal(-3.5f, ix.Device.MicInput[1].FxSendLevel.GetValue());
+
+        await ix.DisconnectAsync();
+        Assert.False(ix.IsSessionActive);
+        Assert.False(ix.IsConnected);
+        Assert.Equal("127.0.0.11 is disconnected", statuses.Last());
+    }
+
+    [Fact]
+    public async Task ModelMismatchDisconnects()
+    {
+        await using var device = await StandIn.Start("ix.json", "ix-other", "127.0.0.12", edit: s => s["device/model"] = "IX-8:8");
+        var ix = new IXController(Model.IX4x4) { StaticIpAddress = "127.0.0.12", AutoReconnect = false };
+
+        await ix.ConnectAsync();
+
+        await WaitFor(() => !ix.IsConnected && !ix.IsSessionActive);
+        Assert.StartsWith("Remote device does not match", ix.DeviceStatus);
+        Assert.Contains("Expected: IX-4:4 - Actual: IX-8:8", ix.DeviceStatus);
+    }
+
+    [Fact]
+    public async Task SettersAndCommandsReachTheDevice()
+    {
+        await using var device = await StandIn.Start("ix.json", "ix-set", "127.0.0.13");
+        var ix = await Connected("127.0.0.13", new List<string>());
+
+        await ix.Device.Name.SetValue("Hall");
+        await ix.Device.MicInput[0].Gain.SetValue(75f);
+        await ix.Device.MicInput[2].FxSendLevel.SetValue(20f);
+        await ix.Device.Mixer.Crosspoint[1, 2].Level.SetValue(-100f);
+        await ix.Device.Presets.RecallPreset(PresetSlotName.Slot2);   // empty slot: nothing is sent
+        await ix.Device.Presets.RecallPreset(PresetSlotName.Slot1);
+        await ix.Device.Presets.StorePreset(PresetSlotName.Slot3);
+        await ix.Device.Presets.SetPresetTitle(PresetSlotName.Slot3, "Music");
+        await ix.Device.SetSampleRate(SampleRates.Sr96);
+        await ix.Device.Status.SetCollectedErrorHold(true);
+        await ix.Device.Status.ResetCollectedError();
+        await ix.Reboot();
+
+        StandIn.AssertParams(await device.Received("setName"), new { value = "Hall" });
+        StandIn.AssertParams(await device.Received("setMicInputGain"), new { channelIndex = 0, gain = 60f });
+        StandIn.AssertParams(await device.Received("setFxInputLevel"), new { inputIndex = 2, level = 10f });
+        StandIn.AssertParams(await device.Received("setInputMixerCrosspointLevel"), new { inputIndex = 1, outputIndex = 2, level = -80f });
+        StandIn.AssertParams(await device.Received("recallPreset"), new { slot = "SLOT_1" });
+        Assert.Single(device.Requests, r => (string?)r["method"] == "recallPreset");
+        StandIn.AssertParams(await device.Received("storePreset"), new { slot = "SLOT_3" });
+        StandIn.AssertParams(await device.Received("setPresetTitle"), new { slot = "SLOT_3", title = "Music" });
+        StandIn.AssertParams(await device.Received("setSampleRate"), new { rate = "SR_96" });
+        StandIn.AssertParams(await device.Received("setIsCollectedErrorHold"), new { value = true });
+        Assert.Equal(JTokenType.Null, (await device.Received("resetCollectedError"))!.Type);
+        await device.Received("reboot");
+        await Assert.ThrowsAsync<ArgumentException>(() => ix.Device.SampleRate.SetValue("44kHz"));
+        await ix.DisconnectAsync();
+    }
+
+    [Fact]
+    public async Task FaultFlagsFollowTheirBitsAndMasksSendCommands()
+    {
+        await using var device = await StandIn.Start("ix.json", "ix-flags", "127.0.0.14");
+        var ix = await Connected("127.0.0.14", new List<string>());
+        var mainsFault = new List<bool>();
+        ix.Device.Status.MainsFaultFlag.ValueChanged += (s, e) => { lock (mainsFault) mainsFault.Add(e.Value); };
+
+        var bits = Enumerable.Repeat(false, 80).ToArray();
+        bits[17] = true;   // MAINS_BAD, one of the two bits of MainsFault
+        device.Set("device/stateFlags/value", new JArray(bits));
+        await WaitFor(() => ix.Device.Status.MainsFaultFlag.GetValue() == true);
+        Assert.False(ix.Device.Status.FanFailFlag.GetValue());
+
+        bits[16] = true;   // MAINS_FAIL as well: still one fault, no second event
+        device.Set("device/stateFlags/value", new JArray(bits));
+        bits[16] = bits[17] = false;
+        await Task.Delay(300);
+        device.Set("device/stateFlags/value", new JArray(bits));
+        await WaitFor(() => ix.Device.Status.MainsFaultFlag.GetValue() == false);
+        Assert.Equal(new[] { true, false }, mainsFault);
+
+        await ix.Device.Status.MainsFaultMask.SetValue(true);
+        await WaitFor(() => device.Requests.Count(r => (string?)r["method"] == "setIsDeviceStateFlagCollected") == 2);
+        var masks = device.Requests.Where(r => (string?)r["method"] == "setIsDeviceStateFlagCollected").Select(r => r["params"]).ToList();
+        StandIn.AssertParams(masks[0], new { index = "MAINS_FAIL", value = true });
+        StandIn.AssertParams(masks[1], new { index = "MAINS_BAD", value = true });
+        await ix.DisconnectAsync();
+    }
+
+    [Fact]
+    public async Task ConnectWithoutAddressOrWithInvalidAddressOnlyReportsStatus()
+    {
+        var ix = new IXController(Model.IX4x4) { AutoReconnect = false };
+        await ix.ConnectAsync();
+        Assert.Equal("No static IP address or hostname specified. Cannot continue!", ix.DeviceStatus);
+        Assert.False(ix.IsSessionActive);
+
+        ix.StaticIpAddress = "300.1.2.3";
+        await ix.ConnectAsync();
+        Assert.Equal("'300.1.2.3' is an invalid IP address. Cannot continue!", ix.DeviceStatus);
+        Assert.False(ix.IsSessionActive);
+        Assert.False(ix.IsConnected);
+    }
+}
+
+public partial class DiscoveryTests
+{
+    [Fact]
+    public async Task IXControllerConnectsByHostNameWhenTheInstanceResolves()
+    {
+        await using var device = await StandIn.Start("ix.json", "ix-mdns", "127.0.0.15", advertise: true);
+        var ix = new IXController(Model.IX4x4) { HostName = "ix-mdns", AutoConnectDelay = 500 };
+
+        ix.AutoConnect = true;
+
+        await WaitFor(() => ix.Device.Name.GetValue() == "IX demo", 20000);
+        Assert.Equal("127.0.0.15", ix.ActiveIpAddress);
+        Assert.Equal("Connected to 127.0.0.15", ix.DeviceStatus);
+        await ix.DisconnectAsync();
+    }
+}
