@@ -602,13 +602,13 @@ namespace Galladex.VZXSeriesAPI
                             }
                             else
                             {
-                                if (response.Result.ContainsKey("internalMediaStorageFiles"))
+                                if (response.Result.Keys.Any(k => k.Contains("internalMediaStorageFiles")))
                                 {
                                     LogVerbose($"{nameof(VZXController)}: OnMessageReceived() Internal media files changed");
                                     RaiseInternalMediaFilesChangedEvent();
                                 }
 
-                                if (response.Result.ContainsKey("externalMediaStorageFiles") || response.Result.ContainsKey("externalDetected"))
+                                if (response.Result.Keys.Any(k => k.Contains("externalMediaStorageFiles")) || response.Result.Keys.Any(k => k.Contains("externalDetected")))
                                 {
                                     LogVerbose($"{nameof(VZXController)}: OnMessageReceived() External media files changed");
                                     RaiseExternalMediaFilesChangedEvent();

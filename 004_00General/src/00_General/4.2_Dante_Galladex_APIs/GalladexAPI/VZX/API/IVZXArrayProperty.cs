@@ -1,0 +1,6 @@
+namespace Galladex.VZXSeriesAPI
+{
+	public interface IVZXArrayProperty<T> : IVZXProperty<T>, IVZXReadOnlyArrayProperty<T>
+	{
+	}
+}
