@@ -8,12 +8,15 @@ namespace Galladex.Tests;
 
 public class IXControllerTests
 {
-    private static async Task<IXController> Connected(string address, List<string> statuses)
+    // Polling (a second getChangeSet) starts only once the first change set has been applied
+    private static Task Synchronised(RoadieLinkDevice.RoadieLinkDevice device) =>
+        WaitFor(() => device.Requests.Count(r => (string?)r["method"] == "getChangeSet") >= 2);
+
+    private static async Task<IXController> Connected(RoadieLinkDevice.RoadieLinkDevice device, string address)
     {
         var ix = new IXController(Model.IX4x4) { StaticIpAddress = address, AutoReconnect = false };
-        ix.DeviceStatusChanged += (s, e) => { lock (statuses) statuses.Add(e.Value); };
         await ix.ConnectAsync();
-        await WaitFor(() => ix.Device.Name.GetValue() != null);
+        await Synchronised(device);
         return ix;
     }
 
@@ -30,9 +33,10 @@ public class IXControllerTests
         ix.Device.MicInput[1].FxSendLevel.ValueChangedWithIndex += (s, e) => { lock (fxLevels) fxLevels.Add(e); };
 
         await ix.ConnectAsync();
-        await WaitFor(() => ix.Device.Name.GetValue() == "IX demo");
+        await Synchronised(device);
 
         Assert.True(ix.IsConnected);
+        Assert.Equal("IX demo", ix.Device.Name.GetValue());
         Assert.Contains("Attempting to connect to 127.0.0.11", statuses);
         Assert.Contains("Connected to 127.0.0.11", statuses);
         Assert.Equal("IX-4:4", ix.Device.Model.GetValue());
@@ -70,7 +74,7 @@ public class IXControllerTests
     public async Task SettersAndCommandsReachTheDevice()
     {
         await using var device = await StandIn.Start("ix.json", "ix-set", "127.0.0.13");
-        var ix = await Connected("127.0.0.13", new List<string>());
+        var ix = await Connected(device, "127.0.0.13");
 
         await ix.Device.Name.SetValue("Hall");
         await ix.Device.MicInput[0].Gain.SetValue(75f);
@@ -105,7 +109,7 @@ public class IXControllerTests
     public async Task FaultFlagsFollowTheirBitsAndMasksSendCommands()
     {
         await using var device = await StandIn.Start("ix.json", "ix-flags", "127.0.0.14");
-        var ix = await Connected("127.0.0.14", new List<string>());
+        var ix = await Connected(device, "127.0.0.14");
         var mainsFault = new List<bool>();
         ix.Device.Status.MainsFaultFlag.ValueChanged += (s, e) => { lock (mainsFault) mainsFault.Add(e.Value); };
 
