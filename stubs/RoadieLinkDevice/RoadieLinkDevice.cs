@@ -157,7 +157,7 @@ public sealed class RoadieLinkDevice : IAsyncDisposable
         if (method == "login" && logged["params"] is JObject loginParams && loginParams.ContainsKey("password"))
             loginParams["password"] = "***";
         Requests.Enqueue(logged);
-        if (method != "getChangeSet")
+        if (method != "getChangeSet")   // polled ten times a second: printing them would drown the rest
             Console.WriteLine($"{HostName} received: {logged.ToString(Formatting.None)}");
 
         JObject reply;
