@@ -86,6 +86,21 @@ public class WebSocketClientTests
     }
 
     [Fact]
+    public async Task CancellingWhileAwaitingReplyIsNotReportedAsTimeout()
+    {
+        using var server = new EchoServer();
+        using var session = new CancellationTokenSource();
+        var client = new WebSocketClient();
+        await client.ConnectAsync(new Uri($"ws://127.0.0.1:{server.Port}/"), "json", 5000, session.Token);
+
+        var request = client.SendMessageWithResponseTimeoutAsync("silent", 5000);
+        await Task.Delay(200);
+        session.Cancel();
+
+        await Assert.ThrowsAsync<OperationCanceledException>(() => request);
+    }
+
+    [Fact]
     public async Task ConnectWithNothingListeningFails()
     {
         var client = new WebSocketClient();

@@ -297,7 +297,7 @@ namespace Galladex.Transport.WebSocket
                         if (completedTask != tcs.Task)
                         {
                             ClearSendQueue();
-                            item.ResponseTcs.TrySetException(new TimeoutException("No response received within timeout period."));
+                            item.ResponseTcs.TrySetException(cancellationToken.IsCancellationRequested ? new OperationCanceledException() : new TimeoutException("No response received within timeout period."));
                             if (isConnected)
                                 RaiseIsConnectedChangedEvent(false);
                         }
