@@ -84,7 +84,8 @@ public sealed class RoadieLinkDevice : IAsyncDisposable
             }
             string? subProtocol = context.WebSockets.WebSocketRequestedProtocols.Contains("json") ? "json" : null;
             using var socket = await context.WebSockets.AcceptWebSocketAsync(subProtocol);
-            await ServeAsync(socket, context.RequestAborted);
+            using var session = CancellationTokenSource.CreateLinkedTokenSource(context.RequestAborted, Stopping);   // a stopping device drops its sessions
+            await ServeAsync(socket, session.Token);
         });
         await app.StartAsync();
 
@@ -102,6 +103,7 @@ public sealed class RoadieLinkDevice : IAsyncDisposable
 
     public async Task StopAsync()
     {
+        discovery?.Unadvertise();   // goodbye: a stopped device leaves every cache at once
         discovery?.Dispose();
         mdns?.Stop();
         mdns?.Dispose();

@@ -63,8 +63,10 @@ public partial class DiscoveryTests : IClassFixture<DiscoveryFixture>
     {
         using var mdns = new Makaretu.Dns.MulticastService(nics => nics.Where(n => n.NetworkInterfaceType == NetworkInterfaceType.Loopback));
         using var advertiser = new Makaretu.Dns.ServiceDiscovery(mdns);
-        advertiser.Advertise(new Makaretu.Dns.ServiceProfile("mk-device", "_roadielink._tcp", 8443, new[] { IPAddress.Parse("127.0.0.5") }));
+        var profile = new Makaretu.Dns.ServiceProfile("mk-device", "_roadielink._tcp", 8443, new[] { IPAddress.Parse("127.0.0.5") });
+        advertiser.Advertise(profile);
         mdns.Start();
+        advertiser.Announce(profile);   // as a device does at start: the next query may be a minute away
 
         var instance = await DiscoveryFixture.WaitForInstance("mk-device");
 

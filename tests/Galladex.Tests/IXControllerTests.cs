@@ -1,3 +1,4 @@
+using Galladex.Discovery.MDNS;
 using Galladex.IXSeriesAPI;
 using Galladex.Utilities;
 using Newtonsoft.Json.Linq;
@@ -136,6 +137,25 @@ public class IXControllerTests
     }
 
     [Fact]
+    public async Task ReconnectsToTheSameStaticAddressWhenTheDeviceComesBack()
+    {
+        var device = await StandIn.Start("ix.json", "ix-restart", "127.0.0.16");
+        var statuses = new List<string>();
+        var ix = new IXController(Model.IX4x4) { StaticIpAddress = "127.0.0.16", AutoReconnectInterval = 1 };
+        ix.DeviceStatusChanged += (s, e) => { lock (statuses) statuses.Add(e.Value); };
+        await ix.ConnectAsync();
+        await Synchronised(device);
+
+        await device.DisposeAsync();
+        await WaitFor(() => statuses.Contains("Lost connection to 127.0.0.16. Attempting to reconnect."));
+        await using var restarted = await StandIn.Start("ix.json", "ix-restart", "127.0.0.16", edit: s => s["device/name"] = "IX restarted");
+
+        await WaitFor(() => ix.Device.Name.GetValue() == "IX restarted");
+        Assert.Equal("Connected to 127.0.0.16", ix.DeviceStatus);
+        await ix.DisconnectAsync();
+    }
+
+    [Fact]
     public async Task ConnectWithoutAddressOrWithInvalidAddressOnlyReportsStatus()
     {
         var ix = new IXController(Model.IX4x4) { AutoReconnect = false };
@@ -164,6 +184,28 @@ public partial class DiscoveryTests
         await WaitFor(() => ix.Device.Name.GetValue() == "IX demo", 20000);
         Assert.Equal("127.0.0.15", ix.ActiveIpAddress);
         Assert.Equal("Connected to 127.0.0.15", ix.DeviceStatus);
+        await ix.DisconnectAsync();
+    }
+
+    [Fact]
+    public async Task IXControllerFollowsItsDeviceToANewAddress()
+    {
+        var device = await StandIn.Start("ix.json", "ix-moving", "127.0.0.17", advertise: true);
+        var removed = new TaskCompletionSource();
+        EventHandler<ResolvedServiceEventArgs> onRemoved = (s, e) => { if (e.ServiceInstance.HostName == "ix-moving") removed.TrySetResult(); };
+        DiscoveryManager.ServiceInstanceRemoved += onRemoved;
+        var ix = new IXController(Model.IX4x4) { HostName = "ix-moving", AutoConnectDelay = 500, AutoReconnectInterval = 1 };
+        ix.AutoConnect = true;
+        await WaitFor(() => ix.Device.Name.GetValue() == "IX demo", 20000);
+
+        await device.DisposeAsync();   // says goodbye over mDNS
+        await removed.Task.WaitAsync(TimeSpan.FromSeconds(5));
+        DiscoveryManager.ServiceInstanceRemoved -= onRemoved;
+        await WaitFor(() => !DiscoveryManager.GetResolvedServiceInstances(DiscoveryFixture.Service).Any(i => i?.HostName == "ix-moving"));
+        await using var moved = await StandIn.Start("ix.json", "ix-moving", "127.0.0.18", advertise: true, edit: s => s["device/name"] = "IX moved");
+
+        await WaitFor(() => ix.Device.Name.GetValue() == "IX moved", 20000);
+        Assert.Equal("127.0.0.18", ix.ActiveIpAddress);
         await ix.DisconnectAsync();
     }
 }

@@ -11,7 +11,8 @@ namespace Galladex.Tests;
 
 public class WebSocketClientTests
 {
-    // A small WebSocket server on 127.0.0.1: answers "ping" with "pong", ignores "silent", and can push a message.
+    // A small WebSocket server on 127.0.0.1: answers a message starting with "ping" with "pong" as soon as its first
+    // bytes arrive, ignores "silent", and can push a message.
     private sealed class EchoServer : IDisposable
     {
         private readonly HttpListener listener = new();
@@ -33,13 +34,15 @@ public class WebSocketClientTests
             Socket = (await context.AcceptWebSocketAsync("json")).WebSocket;
             Accepted.SetResult();
             var buffer = new byte[4096];
+            bool messageStart = true;
             while (Socket.State == System.Net.WebSockets.WebSocketState.Open)
             {
                 var result = await Socket.ReceiveAsync(buffer, CancellationToken.None);
                 if (result.MessageType == System.Net.WebSockets.WebSocketMessageType.Close)
                     await Socket.CloseOutputAsync(System.Net.WebSockets.WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
-                if (Encoding.UTF8.GetString(buffer, 0, result.Count) == "ping")
+                if (messageStart && Encoding.UTF8.GetString(buffer, 0, result.Count).StartsWith("ping"))
                     await Send("pong");
+                messageStart = result.EndOfMessage;
             }
         }
 
@@ -79,7 +82,14 @@ public class WebSocketClientTests
         await client.SendMessageWithResponseTimeoutAsync("ping", 2000);
         await WaitFor(() => received.Contains("pong"));
 
-        await Assert.ThrowsAsync<TimeoutException>(() => client.SendMessageWithResponseTimeoutAsync("silent", 300));
+        // A reply that arrives while the request is still being sent (64 MB outgrow every socket buffer) is not missed
+        await client.SendMessageWithResponseTimeoutAsync("ping" + new string(' ', 64 << 20), 3000);
+
+        // A timeout drops the connection and ends the requests queued behind it, cancelled
+        var timedOut = client.SendMessageWithResponseTimeoutAsync("silent", 300);
+        var queued = client.SendMessageWithResponseTimeoutAsync("ping", 2000);
+        await Assert.ThrowsAsync<TimeoutException>(() => timedOut);
+        await Assert.ThrowsAsync<TaskCanceledException>(() => queued.WaitAsync(TimeSpan.FromSeconds(1)));
         await WaitFor(() => !client.IsConnected);
         Assert.Equal(new[] { true, false }, states);
         await client.DisconnectAsync();

@@ -41,6 +41,28 @@ public class VZXControllerTests
         Assert.Equal("Foyer", vzx.Device.Zones[0].Name.GetValue());
         await vzx.DisconnectAsync();
         Assert.False(vzx.IsSessionActive);
+        Assert.Equal("logout", (string?)device.Requests.Last(r => (string?)r["method"] != "getChangeSet")["method"]);
+    }
+
+    [Fact]
+    public async Task ReconnectsAndLogsInAgainWhenTheDeviceComesBack()
+    {
+        var device = await StandIn.Start("vzx.json", "vzx-restart", "127.0.0.27");
+        int synchronisations = 0;
+        var vzx = new VZXController(Model.VZX8, WebSocketScheme.NonSecure) { StaticIpAddress = "127.0.0.27", Username = "admin", Password = "secret", AutoReconnectInterval = 1 };
+        vzx.SynchronizationCompleted += (s, e) => Interlocked.Increment(ref synchronisations);
+        await vzx.ConnectAsync();
+        await WaitFor(() => synchronisations == 1);
+
+        await device.DisposeAsync();
+        await WaitFor(() => vzx.DeviceStatus == "Lost connection to 127.0.0.27. Attempting to reconnect.");
+        await using var restarted = await StandIn.Start("vzx.json", "vzx-restart", "127.0.0.27", edit: s => s["device/name"] = "VZX restarted");
+
+        await WaitFor(() => synchronisations == 2);
+        await restarted.Received("login");
+        Assert.Equal("VZX restarted", vzx.Device.Name.GetValue());
+        Assert.Equal("Connected to 127.0.0.27", vzx.DeviceStatus);
+        await vzx.DisconnectAsync();
     }
 
     [Fact]

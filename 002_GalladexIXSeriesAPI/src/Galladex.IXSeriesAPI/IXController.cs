@@ -428,6 +428,7 @@ namespace Galladex.IXSeriesAPI
                 if (AutoReconnect)
                 {
                     RaiseDeviceStatusChangedEvent($"Lost connection to {ActiveIpAddress}. Attempting to reconnect.");
+                    _ = ReconnectAsync().SafeFireAndForget(ex => LogException($"{nameof(IXController)}: {ex.Message}"));
                 }
                 else
                 {
@@ -506,7 +507,8 @@ namespace Galladex.IXSeriesAPI
 
         private async Task ReconnectAsync()
         {
-            if (!IsSessionActive)
+            // A disconnect or reconnect in progress has cancelled the token already
+            if (!IsSessionActive || cancellationTokenSource?.IsCancellationRequested == true)
                 return;
 
             try

@@ -267,9 +267,17 @@ namespace Galladex.Transport.WebSocket
                     continue;
                 }
 
+                // Subscribe before sending, so that a reply arriving at once is not missed
+                TaskCompletionSource tcs = new TaskCompletionSource();
+                EventHandler<EventArgs<string>> handler = (sender, response) =>
+                {
+                    tcs.TrySetResult();
+                };
+
                 try
                 {
                     await sendSemaphore.WaitAsync(cancellationToken);
+                    MessageReceived += handler;
 
                     byte[] messageBuffer = Encoding.UTF8.GetBytes(item.Message);
                     ArraySegment<byte> segment = new ArraySegment<byte>(messageBuffer);
@@ -280,19 +288,10 @@ namespace Galladex.Transport.WebSocket
                     // Wait for the response or timeout
                     if (item.ResponseTcs != null)
                     {
-                        TaskCompletionSource tcs = new TaskCompletionSource();
-                        EventHandler<EventArgs<string>> handler = (sender, response) =>
-                        {
-                            tcs.TrySetResult();
-                        };
-
-                        MessageReceived += handler;
                         var linkedToken = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
                         // Set up timeout task
                         linkedToken.CancelAfter(item.Timeout);
                         var completedTask = await Task.WhenAny(tcs.Task, Task.Delay(item.Timeout, linkedToken.Token));
-
-                        MessageReceived -= handler;
 
                         if (completedTask != tcs.Task)
                         {
@@ -321,6 +320,7 @@ namespace Galladex.Transport.WebSocket
                 }
                 finally
                 {
+                    MessageReceived -= handler;
                     sendSemaphore.Release();
                 }
             }
@@ -328,7 +328,7 @@ namespace Galladex.Transport.WebSocket
 
         private void ClearSendQueue()
         {
-            while (sendQueue.TryDequeue(out _)) { }
+            while (sendQueue.TryDequeue(out var item)) { item.ResponseTcs?.TrySetCanceled(); }
         }
 
         /// <summary>

@@ -366,7 +366,7 @@ namespace Galladex.VZXSeriesAPI
 
         private async Task DisconnectEx2Async()
         {
-            Logout();
+            await Logout();
             StopPolling();
             vzxData.Clear();
 
@@ -387,6 +387,7 @@ namespace Galladex.VZXSeriesAPI
                 if (AutoReconnect)
                 {
                     RaiseDeviceStatusChangedEvent($"Lost connection to {ActiveIpAddress}. Attempting to reconnect.");
+                    ReconnectAsync().SafeFireAndForget((ex) => LogException($"{nameof(VZXController)}: {ex.Message}"));
                 }
                 else
                 {
@@ -450,7 +451,8 @@ namespace Galladex.VZXSeriesAPI
         #region Reconnect Logic
         private async Task ReconnectAsync()
         {
-            if (!IsSessionActive) return;
+            // A disconnect or reconnect in progress has cancelled the token already
+            if (!IsSessionActive || cancellationTokenSource?.IsCancellationRequested == true) return;
 
             try
             {
@@ -664,9 +666,9 @@ namespace Galladex.VZXSeriesAPI
             }
         }
 
-        private void Logout()
+        private Task Logout()
         {
-            SendCommand("logout", null).SafeFireAndForget((ex) => LogWarning($"{nameof(VZXController)}: Logout() failed: {ex.Message}"));
+            return SendCommand("logout", null).SafeFireAndForget((ex) => LogWarning($"{nameof(VZXController)}: Logout() failed: {ex.Message}"));
         }
 
         public void GetChangeSet()
