@@ -137,6 +137,35 @@ public class IXControllerTests
     }
 
     [Fact]
+    public async Task DspBlocksMetersAndMasksUseTheirOwnKeysAndItems()
+    {
+        await using var device = await StandIn.Start("ix.json", "ix-dsp", "127.0.0.19");
+        var ix = await Connected(device, "127.0.0.19");
+        var mic = ix.Device.MicInput[2];
+        var fired = new List<string>();
+        mic.Compressor.Threshold.ValueChanged += (s, e) => { lock (fired) fired.Add("compressor"); };
+        mic.AGC.Threshold.ValueChanged += (s, e) => { lock (fired) fired.Add("agc"); };
+        mic.NoiseGate.Threshold.ValueChanged += (s, e) => { lock (fired) fired.Add("noiseGate"); };
+        mic.PilotDetection.Threshold.ValueChanged += (s, e) => { lock (fired) fired.Add("pilotDetection"); };
+        Assert.Equal(-30f, mic.AGC.Threshold.GetValue());
+        Assert.Equal(0f, ix.Device.NetInput[1].FxSendLevel.GetValue());
+
+        device.Set("device/micInput/2/compressor/threshold", -12.0);
+        device.Set("device/supermeter/vus", new JArray(Enumerable.Range(0, 80).Select(i => (float)-i)));
+        await WaitFor(() => fired.Count > 0 && ix.Device.MicInput[0].Compressor.GainReduction.GetValue() == -48f);
+        Assert.Equal(-51f, ix.Device.MicInput[3].Compressor.GainReduction.GetValue());
+        Assert.Equal(-35f, ix.Device.MicInput[3].AGC.GainReduction.GetValue());
+        Assert.Equal(new[] { "compressor" }, fired);
+        Assert.Equal(-12f, mic.Compressor.Threshold.GetValue());
+
+        Assert.Throws<ArgumentOutOfRangeException>(() => new IXChannelProperty<float>(ix, -1));
+        Assert.Throws<ArgumentOutOfRangeException>(() => new IXChannelArrayItemProperty<float>(ix, 0, -1));
+        await ix.Device.Status.SoftwareErrorMask.SetValue(true);
+        await WaitFor(() => device.Requests.Any(r => (string?)r["method"] == "setIsDeviceStateFlagCollected" && (string?)r["params"]!["index"] == "WATCHDOG_HELPER"));
+        await ix.DisconnectAsync();
+    }
+
+    [Fact]
     public async Task ReconnectsToTheSameStaticAddressWhenTheDeviceComesBack()
     {
         var device = await StandIn.Start("ix.json", "ix-restart", "127.0.0.16");

@@ -114,7 +114,7 @@ namespace Galladex.IXSeriesAPI
             WatchdogDccd1 = 38,
             [System.ComponentModel.Description("WATCHDOG_DCCD_2")]
             WatchdogDccd2 = 39,
-            [System.ComponentModel.Description("WATCHDOG_HELPER ")]
+            [System.ComponentModel.Description("WATCHDOG_HELPER")]
             WatchdogHelper = 40,
             [System.ComponentModel.Description("WATCHDOG_DSP")]
             WatchdogDsp = 41,

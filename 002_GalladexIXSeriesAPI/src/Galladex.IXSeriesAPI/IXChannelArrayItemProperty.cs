@@ -9,7 +9,7 @@ namespace Galladex.IXSeriesAPI
         public IXChannelArrayItemProperty(IXController controller, int itemIdx, int channelIdx)
             : base(controller, itemIdx)
         {
-            if (channel < 0)
+            if (channelIdx < 0)
             {
                 throw new ArgumentOutOfRangeException("channelIdx", "Channel index cannot be negative.");
             }
@@ -19,7 +19,7 @@ namespace Galladex.IXSeriesAPI
         public IXChannelArrayItemProperty(IXController controller, int itemIdx, string itemIdxName, int channelIdx)
             : base(controller, itemIdx, itemIdxName)
         {
-            if (channel < 0)
+            if (channelIdx < 0)
             {
                 throw new ArgumentOutOfRangeException("channelIdx", "Channel index cannot be negative.");
             }

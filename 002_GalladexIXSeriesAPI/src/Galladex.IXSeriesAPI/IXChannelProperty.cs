@@ -10,7 +10,7 @@ namespace Galladex.IXSeriesAPI
         protected int channelIndex;
         public IXChannelProperty(IXController controller, int channelIdx) : base(controller)
         {
-            if (channelIndex < 0)
+            if (channelIdx < 0)
             {
                 throw new ArgumentOutOfRangeException("Channel index cannot be negative.");
             }

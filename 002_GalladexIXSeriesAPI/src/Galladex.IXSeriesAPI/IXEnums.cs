@@ -251,16 +251,17 @@ public enum NetInputStateFlags
 }
 
 /// <summary>
-/// Indices into "device/supermeter/vus"
+/// First indices into "device/supermeter/vus" of the gain-reduction meters, one item per input
+/// (after the mic VUs 0-7, net input VUs 8-15 and mixer output VUs 24-31)
 /// </summary>
 public enum IXVuMeterChannelLayout
 {
-    DspAGC_MicInput,
-    DspAGC_NetInput,
-    DspCompressor_MicInput,
-    DspCompressor_NetInput,
-    DspNoiseGate_MicInput,
-    DspNoiseGate_NetInput
+    DspAGC_MicInput = 32,
+    DspAGC_NetInput = 40,
+    DspCompressor_MicInput = 48,
+    DspCompressor_NetInput = 56,
+    DspNoiseGate_MicInput = 64,
+    DspNoiseGate_NetInput = 72
 }
 
 public enum SignalGeneratorType

@@ -95,11 +95,11 @@ public class NetInput
             MethodName = "setNetInputFailoverConfigInterface",
             JsonPropertyName = "active"
         };
-        pilotDetection = new DspPilotDetection(controller, path, inputIdx);
-        hipassFilter = new DspHipassFilter(controller, path, inputIdx);
-        noiseGate = new DspNoiseGate(controller, path, inputIdx);
-        agc = new DspAGC(controller, path, inputIdx);
-        compressor = new DspCompressor(controller, path, inputIdx);
+        pilotDetection = new DspPilotDetection(controller, $"{path}pilotDetection/", inputIdx);
+        hipassFilter = new DspHipassFilter(controller, $"{path}hipass/", inputIdx);
+        noiseGate = new DspNoiseGate(controller, $"{path}noiseGate/", inputIdx);
+        agc = new DspAGC(controller, $"{path}agc/", inputIdx);
+        compressor = new DspCompressor(controller, $"{path}compressor/", inputIdx);
         eqFilter = new DspUserEqFilter[4];
         for (int i = 0; i < eqFilter.Length; i++)
         {

@@ -136,7 +136,7 @@ public class DspAGC
             release.MethodName = "setNetInputAgcReleaseTime";
 
         int ch = (isMicInput) ? (int)IXVuMeterChannelLayout.DspAGC_MicInput : (int)IXVuMeterChannelLayout.DspAGC_NetInput;
-        gr = new IXReadOnlyArrayItemProperty<float>(controller, ch)
+        gr = new IXReadOnlyArrayItemProperty<float>(controller, ch + channelIdx)
         {
             DBKey = "device/supermeter/vus"
         };

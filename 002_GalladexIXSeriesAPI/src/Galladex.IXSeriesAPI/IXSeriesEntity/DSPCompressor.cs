@@ -107,7 +107,7 @@ public class DspCompressor
             release.MethodName = "setNetInputCompressorReleaseTime";
 
         int ch = (isMicInput) ? (int)IXVuMeterChannelLayout.DspCompressor_MicInput : (int)IXVuMeterChannelLayout.DspCompressor_NetInput;
-        gr = new IXReadOnlyArrayItemProperty<float>(controller, ch)
+        gr = new IXReadOnlyArrayItemProperty<float>(controller, ch + channelIdx)
         {
             DBKey = "device/supermeter/vus"
         };

@@ -94,7 +94,7 @@ public class DspNoiseGate
             hold.MethodName = "setNetInputNoiseGateHoldTime";
 
         int ch = (isMicInput) ? (int)IXVuMeterChannelLayout.DspNoiseGate_MicInput : (int)IXVuMeterChannelLayout.DspNoiseGate_NetInput;
-        gr = new IXReadOnlyArrayItemProperty<float>(controller, ch)
+        gr = new IXReadOnlyArrayItemProperty<float>(controller, ch + channelIdx)
         {
             DBKey = "device/supermeter/vus"
         };
