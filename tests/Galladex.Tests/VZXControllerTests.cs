@@ -147,6 +147,33 @@ public class VZXControllerTests
     }
 
     [Fact]
+    public async Task MetersAndWallPanelFollowTheDevice()
+    {
+        await using var device = await StandIn.Start("vzx.json", "vzx-meters", "127.0.0.28");
+        var vzx = await Synchronised("127.0.0.28");
+        var changed = new List<string>();
+        vzx.Device.MicInputs[0].VU.ValueChanged += (s, e) => { lock (changed) changed.Add($"mic0 {e.Value}"); };
+        vzx.Device.AuxInputs[1].VU.ValueChanged += (s, e) => { lock (changed) changed.Add($"aux1 {e.Value}"); };
+        vzx.Device.VirtualMixer.VU_Left.ValueChanged += (s, e) => { lock (changed) changed.Add($"left {e.Value}"); };
+        vzx.Device.WallPanels[0].Online.ValueChanged += (s, e) => { lock (changed) changed.Add($"panel {e.Value}"); };
+        Assert.Equal(-90f, vzx.Device.MicInputs[0].VU.GetValue());
+        Assert.False(vzx.Device.WallPanels[0].Online.GetValue());
+
+        var vus = Enumerable.Repeat(-90f, 162).ToArray();
+        vus[0] = -12.5f;   // mic 1
+        vus[9] = -30f;     // aux 2
+        vus[160] = -6f;    // virtual mixer left
+        device.Set("device/supermeter/vus", new JArray(vus));
+        device.Set("device/wallpanel/0/online", true);
+        await WaitFor(() => changed.Count == 4);
+        Assert.Equal(new[] { "aux1 -30", "left -6", "mic0 -12.5", "panel True" }, changed.Order());
+        Assert.Equal(-30f, vzx.Device.AuxInputs[1].VU.GetValue());
+        Assert.Equal(-6f, vzx.Device.VirtualMixer.VU_Left.GetValue());
+        Assert.True(vzx.Device.WallPanels[0].Online.GetValue());
+        await vzx.DisconnectAsync();
+    }
+
+    [Fact]
     public async Task FaultFlagFollowsItsBit()
     {
         await using var device = await StandIn.Start("vzx.json", "vzx-flags", "127.0.0.25");

@@ -16,6 +16,7 @@ internal class IXData : LoggingRoot
     private ConcurrentDictionary<string, ConcurrentDictionary<int, List<Action<bool>>>> boolArrayCallbacks;
     private ConcurrentDictionary<string, ConcurrentDictionary<int, List<Action<int>>>> intArrayCallbacks;
     private ConcurrentDictionary<string, ConcurrentDictionary<int, List<Action<float>>>> floatArrayCallbacks;
+    private ConcurrentDictionary<string, ConcurrentDictionary<int, List<Action<float?>>>> nullableFloatArrayCallbacks;
     private ConcurrentDictionary<string, ConcurrentDictionary<int, List<Action<string>>>> stringArrayCallbacks;
     private ConcurrentDictionary<string, ConcurrentDictionary<int, List<Action<object>>>> objectArrayCallbacks;
 
@@ -28,6 +29,7 @@ internal class IXData : LoggingRoot
         boolArrayCallbacks = new ConcurrentDictionary<string, ConcurrentDictionary<int, List<Action<bool>>>>();
         intArrayCallbacks = new ConcurrentDictionary<string, ConcurrentDictionary<int, List<Action<int>>>>();
         floatArrayCallbacks = new ConcurrentDictionary<string, ConcurrentDictionary<int, List<Action<float>>>>();
+        nullableFloatArrayCallbacks = new ConcurrentDictionary<string, ConcurrentDictionary<int, List<Action<float?>>>>();
         stringArrayCallbacks = new ConcurrentDictionary<string, ConcurrentDictionary<int, List<Action<string>>>>();
         objectArrayCallbacks = new ConcurrentDictionary<string, ConcurrentDictionary<int, List<Action<object>>>>();
 
@@ -40,6 +42,7 @@ internal class IXData : LoggingRoot
             { typeof(List<bool>), boolArrayCallbacks },
             { typeof(List<int>), intArrayCallbacks },
             { typeof(List<float>), floatArrayCallbacks },
+            { typeof(List<float?>), nullableFloatArrayCallbacks },
             { typeof(List<string>), stringArrayCallbacks },
             { typeof(List<object>), objectArrayCallbacks }
         };
@@ -148,6 +151,9 @@ internal class IXData : LoggingRoot
                 break;
             case List<float> floatArray:
                 InvokeArrayCallbacks(key, floatArray, floatArrayCallbacks);
+                break;
+            case List<float?> nullableFloatArray:
+                InvokeArrayCallbacks(key, nullableFloatArray, nullableFloatArrayCallbacks);
                 break;
             case List<string> stringArray:
                 InvokeArrayCallbacks(key, stringArray, stringArrayCallbacks);

@@ -25,7 +25,7 @@ public class WallPanel
         };
         this.online = new VZXReadOnlyProperty<bool>(controller)
         {
-            DBKey = "online"
+            DBKey = path + "online"
         };
     }
 }

@@ -8,6 +8,18 @@ namespace Galladex.VZXSeriesAPI
     /// </summary>
     internal class VZXData : IXData
     {
+        /// <summary>
+        /// Updates the data as <see cref="IXData.Update"/> does, keeping the float arrays (the meters
+        /// in "device/supermeter/vus") as the <c>List&lt;float?&gt;</c> that the VZX properties read
+        /// </summary>
+        public new void Update(Dictionary<string, object> data)
+        {
+            foreach (var meters in data.Where(kvp => kvp.Value is List<float>).ToList())
+            {
+                data[meters.Key] = ((List<float>)meters.Value).ConvertAll(v => (float?)v);
+            }
+            base.Update(data);
+        }
     }
 
     /// <summary>
