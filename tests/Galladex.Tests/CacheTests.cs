@@ -80,7 +80,7 @@ public class CacheTests
     }
 
     [Fact]
-    public async Task ProfileAnswersLeaveOutKnownAnswersAndConflictsRename()
+    public async Task ProfileAnswersLeaveOutKnownAnswers()
     {
         var sent = new SentMessages();
         var profile = new Galladex.Discovery.MDNS.ServiceProfile("ix-demo", "_roadielink._tcp.local", "ix-demo.local", 443, new[] { IPAddress.Loopback }, new[] { "a=1" })
@@ -105,11 +105,5 @@ public class CacheTests
         Assert.Equal(ptr, Assert.Single(answer.AnswerRRs));
         Assert.Contains(answer.AdditionalRRs, r => r.RDATA is SRVRecord && r.NAME == "ix-demo._roadielink._tcp.local");
         Assert.Contains(answer.AdditionalRRs, r => r.RDATA is ARecord);
-
-        profile.ResolveConflicts(answer.AnswerRRs.Concat(answer.AdditionalRRs));   // our own records: no conflict
-        Assert.Equal("ix-demo", profile.InstanceName);
-        profile.ResolveConflicts(new[] { new ResourceRecord("ix-demo._roadielink._tcp.local", 120, new SRVRecord(0, 0, 80, "other.local"), true) });
-        Assert.Equal("ix-demo (2)", profile.InstanceName);
-        await WebSocketClientTests.WaitFor(() => sent.Messages.Any(m => m.AnswerRRs.Any(r => r.NAME == "ix-demo (2)._roadielink._tcp.local")));
     }
 }

@@ -80,9 +80,7 @@ public partial class DiscoveryTests : IClassFixture<DiscoveryFixture>
     public async Task FindsDeviceAdvertisedByOwnServiceProfile()
     {
         using var responder = new DiscoveryService(fixture.Loopback);
-        var answered = new TaskCompletionSource();
         var profile = new ServiceProfile("own-device", DiscoveryFixture.Service, "own-device.local", 1443, new[] { IPAddress.Parse("127.0.0.6") }, new[] { "txtvers=1" });
-        profile.QueryReceived += (s, e) => answered.TrySetResult();
         responder.AddProfile(profile);
         Assert.True(responder.StartService());
 
@@ -91,6 +89,79 @@ public partial class DiscoveryTests : IClassFixture<DiscoveryFixture>
         Assert.Equal(1443, instance.Port);
         Assert.Equal(IPAddress.Parse("127.0.0.6"), Assert.Single(instance.Addresses));
         Assert.Equal("txtvers=1", Assert.Single(instance.TxtRecords));
-        Assert.True(answered.Task.IsCompleted);
+    }
+
+    [Fact]
+    public async Task RespondersWithOneInstanceNameSettleOnTwoNames()
+    {
+        const string rackService = "_rackctl._tcp.local";
+        var srvSeen = new List<(DateTime At, string Instance, int Port)>();
+        using var listener = new Makaretu.Dns.MulticastService(nics => nics.Where(n => n.NetworkInterfaceType == NetworkInterfaceType.Loopback)) { IgnoreDuplicateMessages = false };
+        listener.AnswerReceived += (s, e) =>
+        {
+            lock (srvSeen)
+                srvSeen.AddRange(e.Message.Answers.OfType<Makaretu.Dns.SRVRecord>().Select(srv => (DateTime.Now, srv.Name.Labels[0], (int)srv.Port)));
+        };
+        int Seen(string instance, int port) { lock (srvSeen) return srvSeen.Count(r => r.Instance == instance && r.Port == port); }
+        listener.Start();
+        using var a = new DiscoveryService(fixture.Loopback);
+        using var b = new DiscoveryService(fixture.Loopback);
+        var rackA = new ServiceProfile("studio-rack", rackService, "studio-a.local", 8002, new[] { IPAddress.Parse("127.0.0.31") }, new[] { "rack=a" });
+        var rackB = new ServiceProfile("studio-rack", rackService, "studio-b.local", 8001, new[] { IPAddress.Parse("127.0.0.32") }, new[] { "rack=b" });
+        a.AddProfile(rackA);   // added before the service runs: announced once it does
+        Assert.True(a.StartService());
+        await WebSocketClientTests.WaitFor(() => Seen("studio-rack", 8002) == 2);
+        // B's SRV loses the comparison to A's, whose announcements are over: A must announce again for B to see them
+        Assert.True(b.StartService());
+        b.AddProfile(rackB);   // added while it runs: announced at once
+
+        await WebSocketClientTests.WaitFor(() => rackB.InstanceName == "studio-rack (2)");
+        await Task.Delay(2500);
+        Assert.Equal("studio-rack", rackA.InstanceName);   // the later SRV data (port 8002) wins and keeps the name
+        Assert.Equal("studio-rack (2)", rackB.InstanceName);
+
+        // The loser announced its old name no more once it had announced the new one
+        lock (srvSeen)
+        {
+            var renamedAt = srvSeen.First(r => r.Instance == "studio-rack (2)").At;
+            Assert.DoesNotContain(srvSeen, r => r.Instance == "studio-rack" && r.Port == rackB.Port && r.At > renamedAt);
+        }
+
+        // A browser resolves each with its own address, port and TXT
+        var answered = new TaskCompletionSource();
+        rackB.QueryReceived += (s, e) => answered.TrySetResult();
+        using var browser = new DiscoveryService(fixture.Loopback);
+        var resolved = new System.Collections.Concurrent.ConcurrentDictionary<string, ResolvedServiceInstance>();
+        browser.ServiceInstanceResolved += (s, e) => resolved[e.ServiceInstance.HostName] = e.ServiceInstance;
+        Assert.True(browser.StartService());
+        await browser.QueryServicesAsync(rackService);
+        await WebSocketClientTests.WaitFor(() => resolved.Count == 2);
+        foreach (var rack in new[] { rackA, rackB })
+        {
+            var instance = resolved[rack.InstanceName];
+            Assert.Equal(rack.Port, instance.Port);
+            Assert.Equal(rack.Addresses, instance.Addresses);
+            Assert.Equal(rack.TxtStrings, instance.TxtRecords);
+        }
+        await answered.Task.WaitAsync(TimeSpan.FromSeconds(1));
+
+        // Nothing is sent once stopped, although the second announcement of a profile just added is due
+        a.AddProfile(new ServiceProfile("late-rack", rackService, "studio-a.local", 8003, new[] { IPAddress.Parse("127.0.0.31") }, new[] { "rack=c" }));
+        await WebSocketClientTests.WaitFor(() => Seen("late-rack", 8003) > 0);
+        var console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            a.StopService();
+            b.StopService();
+            browser.StopService();
+            await Task.Delay(1500);
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.DoesNotContain("Exception", output.ToString());
     }
 }

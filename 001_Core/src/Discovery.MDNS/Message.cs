@@ -44,7 +44,7 @@ public class Message
     public DateTime TimeStamp { get; set; } = DateTime.Now;
 
     public List<Question> Questions { get; } = new List<Question>();
-    public List<ResourceRecord> AnswerRRs { get; } = new List<ResourceRecord>();
+    public List<ResourceRecord> AnswerRRs { get; internal set; } = new List<ResourceRecord>();
     public List<ResourceRecord> AuthorityRRs { get; } = new List<ResourceRecord>();
     public List<ResourceRecord> AdditionalRRs { get; } = new List<ResourceRecord>();
 

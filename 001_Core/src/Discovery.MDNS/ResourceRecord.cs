@@ -74,7 +74,7 @@ public abstract class RData : IEquatable<RData>
 
     internal abstract void Write(DnsWriter writer);
 
-    private byte[] ToCanonicalBytes()
+    internal byte[] ToCanonicalBytes()
     {
         var writer = new DnsWriter(compress: false, lowerCaseNames: true);
         Write(writer);

@@ -127,25 +127,38 @@ public class ServiceProfile : LoggingRoot
     }
 
     /// <summary>
-    /// Renames the instance when another host answers for the same instance name with other data,
-    /// and announces the new name (RFC 6762 9).
+    /// Announces the records in the answer section (RFC 6762 8.3: at least two announcements, one second apart).
+    /// An announcement still due after a rename carries the new records, never the name given up.
+    /// </summary>
+    public void Announce()
+    {
+        announcement.AnswerRRs = resources.ToList();
+        dispatcher?.Schedule(announcement, 0, 1000, 2);
+    }
+
+    /// <summary>
+    /// Resolves a conflict with another host that answers for the same instance name with other data (RFC 6762 9):
+    /// the host whose record loses the RFC 6762 8.2 comparison renames and announces the new name, the other
+    /// announces its records again so that the loser sees them.
     /// </summary>
     public void ResolveConflicts(IEnumerable<ResourceRecord> answers)
     {
-        bool conflict = answers.Any(rr => rr.TTL > 0 && rr.NAME == FullyQualifiedName
-            && (rr.TYPE == Type.SRV || rr.TYPE == Type.TXT) && !resources.Contains(rr));
-        if (!conflict)
+        // The SRV record decides before the TXT record, so that both hosts compare the same pair
+        ResourceRecord? rival = answers.Where(rr => rr.TTL > 0 && rr.NAME == FullyQualifiedName
+            && (rr.TYPE == Type.SRV || rr.TYPE == Type.TXT) && !resources.Contains(rr)).OrderByDescending(rr => rr.TYPE).FirstOrDefault();
+        if (rival == null)
             return;
 
-        string oldName = InstanceName;
-        InstanceName = NextInstanceName(InstanceName);
-        BuildRecords();
-        LogWarning($"{nameof(ServiceProfile)}: Another host uses the instance name {oldName}, renamed to {InstanceName}");
-
-        var announcement = new Message { QR = true, AA = true };
-        announcement.AnswerRRs.AddRange(resources);
-        // RFC 6762 8.3: at least two announcements, one second apart
-        dispatcher?.Schedule(announcement, 0, 1000, 2);
+        // RFC 6762 8.2: the lexicographically later rdata wins
+        ResourceRecord own = resources.First(r => r.NAME == FullyQualifiedName && r.TYPE == rival.TYPE);
+        if (own.RDATA.ToCanonicalBytes().AsSpan().SequenceCompareTo(rival.RDATA.ToCanonicalBytes()) < 0)
+        {
+            string oldName = InstanceName;
+            InstanceName = NextInstanceName(InstanceName);
+            BuildRecords();
+            LogWarning($"{nameof(ServiceProfile)}: Another host uses the instance name {oldName}, renamed to {InstanceName}");
+        }
+        Announce();
     }
 
     #endregion
@@ -157,6 +170,7 @@ public class ServiceProfile : LoggingRoot
 
     private MessageDispatcher? dispatcher;
     private List<ResourceRecord> resources = new List<ResourceRecord>();
+    private readonly Message announcement = new Message { QR = true, AA = true };
     private readonly ConcurrentDictionary<int, Message> pendingAnswers = new ConcurrentDictionary<int, Message>();
 
     private void OnMessageSent(object? sender, EventArgs<int> e)

@@ -180,6 +180,8 @@ namespace Galladex.Discovery.MDNS
             profiles.Add(profile);
             profile.Dispatcher = dispatcher;
             profile.QueryReceived += OnQueryReceived;
+            if (IsRunning)
+                profile.Announce();
         }
 
         private void OnQueryReceived(object? sender, QueryReceivedEventArgs e)
@@ -207,6 +209,7 @@ namespace Galladex.Discovery.MDNS
 
             IsRunning = true;
             LogDebug($"{nameof(DiscoveryService)} [{transport.LocalEndPoint}]: Starting service on specified NIC");
+            profiles.ForEach(profile => profile.Announce());
             return true;
         }
 
@@ -217,6 +220,7 @@ namespace Galladex.Discovery.MDNS
 
             IsRunning = false;
 
+            dispatcher.Reset();
             DisposeTransport();
             queryTimer.Stop();
             queryInterval = 1000;
