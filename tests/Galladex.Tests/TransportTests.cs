@@ -79,6 +79,11 @@ public class WebSocketClientTests
         await server.Send("hello");
         await WaitFor(() => received.Contains("hello"));
 
+        // A message longer than the receive buffer arrives whole, its multibyte characters intact
+        string large = "x" + new string('\u00e9', 20000);
+        await server.Send(large);
+        await WaitFor(() => received.Contains(large));
+
         await client.SendMessageWithResponseTimeoutAsync("ping", 2000);
         await WaitFor(() => received.Contains("pong"));
 
@@ -116,6 +121,33 @@ public class WebSocketClientTests
         var client = new WebSocketClient();
         await Assert.ThrowsAnyAsync<Exception>(() => client.ConnectAsync(new Uri($"ws://127.0.0.1:{FreePort()}/"), "json", 2000));
         Assert.False(client.IsConnected);
+
+        // The failed socket is not used again: the same client connects once a server listens
+        using var server = new EchoServer();
+        await client.ConnectAsync(new Uri($"ws://127.0.0.1:{server.Port}/"), "json", 2000);
+        Assert.True(client.IsConnected);
+        await client.DisconnectAsync();
+    }
+
+    [Fact]
+    public async Task ServerClosingNormallyDisconnectsAndTheClientConnectsAgain()
+    {
+        var client = new WebSocketClient();
+        var states = new List<bool>();
+        client.IsConnectedChanged += (s, e) => { lock (states) states.Add(e.Value); };
+        using (var server = new EchoServer())
+        {
+            await client.ConnectAsync(new Uri($"ws://127.0.0.1:{server.Port}/"), "json");
+            await server.Accepted.Task;
+            await server.Socket!.CloseOutputAsync(System.Net.WebSockets.WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+            await WaitFor(() => !client.IsConnected);
+        }
+
+        using var next = new EchoServer();
+        await client.ConnectAsync(new Uri($"ws://127.0.0.1:{next.Port}/"), "json");
+        Assert.True(client.IsConnected);
+        Assert.Equal(new[] { true, false, true }, states);
+        await client.DisconnectAsync();
     }
 
     internal static async Task WaitFor(Func<bool> condition, int timeoutMs = 5000)

@@ -41,7 +41,7 @@ namespace Galladex.Transport.WebSocket
         public bool IsConnected => isConnected;
 
         /// <summary>
-        /// Raises events for each message segment
+        /// Raises events for each complete message
         /// </summary>
         /// <param name="message"></param>
         protected virtual void RaiseMessageReceivedEvent(string message)
@@ -116,8 +116,9 @@ namespace Galladex.Transport.WebSocket
         {
             try
             {
-                if (wsClient == null)
+                if (wsClient?.State != WebSocketState.None)
                 {
+                    wsClient?.Dispose();
                     wsClient = new ClientWebSocket();
                     if (!string.IsNullOrEmpty(subProtocol)) wsClient.Options.AddSubProtocol(subProtocol);
                     wsClient.Options.RemoteCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateServerCertificate);
@@ -190,6 +191,7 @@ namespace Galladex.Transport.WebSocket
         private async void StartReceive()
         {
             byte[] messageBuffer = new byte[16384];
+            var message = new MemoryStream();
             try
             {
                 while (wsClient?.State == WebSocketState.Open)
@@ -199,11 +201,16 @@ namespace Galladex.Transport.WebSocket
                     if (result.MessageType == WebSocketMessageType.Close)
                     {
                         await wsClient.CloseAsync(WebSocketCloseStatus.NormalClosure, string.Empty, cancellationToken);
+                        RaiseIsConnectedChangedEvent(false);
                     }
                     else
                     {
+                        message.Write(messageBuffer, 0, result.Count);
+                        if (!result.EndOfMessage)
+                            continue;
                         //Raise MessageReceived here
-                        RaiseMessageReceivedEvent(Encoding.UTF8.GetString(messageBuffer, 0, result.Count));
+                        RaiseMessageReceivedEvent(Encoding.UTF8.GetString(message.GetBuffer(), 0, (int)message.Length));
+                        message.SetLength(0);
                     }
                 }
             }
