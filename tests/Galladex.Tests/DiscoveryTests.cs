@@ -25,6 +25,25 @@ public sealed class DiscoveryFixture
         DiscoveryManager.StartDiscovery(Service);
     }
 
+    /// <summary>
+    /// Announces <paramref name="hostName"/> at <paramref name="address"/> as a device does, after a goodbye for the
+    /// profile announced <paramref name="before"/> once the cache has dropped it.
+    /// </summary>
+    public static async Task<Makaretu.Dns.ServiceProfile> Announce(Makaretu.Dns.ServiceDiscovery advertiser, string hostName, string address, Makaretu.Dns.ServiceProfile? before = null)
+    {
+        if (before != null)
+        {
+            advertiser.Unadvertise(before);
+            await WebSocketClientTests.WaitFor(() => !DiscoveryManager.GetResolvedServiceInstances(Service).Any(i => i?.HostName == hostName));
+        }
+        var profile = new Makaretu.Dns.ServiceProfile(hostName, "_roadielink._tcp", 443, new[] { IPAddress.Parse(address) });
+        advertiser.Advertise(profile);
+        if (before == null)
+            advertiser.Mdns.Start();
+        advertiser.Announce(profile);
+        return profile;
+    }
+
     public static async Task<ResolvedServiceInstance> WaitForInstance(string hostName)
     {
         var found = new TaskCompletionSource<ResolvedServiceInstance>();

@@ -86,6 +86,7 @@ public class IXControllerTests
         await ix.Device.Presets.StorePreset(PresetSlotName.Slot3);
         await ix.Device.Presets.SetPresetTitle(PresetSlotName.Slot3, "Music");
         await ix.Device.SetSampleRate(SampleRates.Sr96);
+        await ix.Device.Channel[1].ArrayProcessing.SetPolarity(DspPolarity.Inverting);
         await ix.Device.Status.SetCollectedErrorHold(true);
         await ix.Device.Status.ResetCollectedError();
         await ix.Reboot();
@@ -99,6 +100,7 @@ public class IXControllerTests
         StandIn.AssertParams(await device.Received("storePreset"), new { slot = "SLOT_3" });
         StandIn.AssertParams(await device.Received("setPresetTitle"), new { slot = "SLOT_3", title = "Music" });
         StandIn.AssertParams(await device.Received("setSampleRate"), new { rate = "SR_96" });
+        StandIn.AssertParams(await device.Received("setArrayPolarity"), new { channelIndex = 1, polarity = "INVERTING" });
         StandIn.AssertParams(await device.Received("setIsCollectedErrorHold"), new { value = true });
         Assert.Equal(JTokenType.Null, (await device.Received("resetCollectedError"))!.Type);
         await device.Received("reboot");
@@ -171,6 +173,7 @@ public class IXControllerTests
         var device = await StandIn.Start("ix.json", "ix-restart", "127.0.0.16");
         var statuses = new List<string>();
         var ix = new IXController(Model.IX4x4) { StaticIpAddress = "127.0.0.16", AutoReconnectInterval = 1 };
+        ix.AutoReconnectInterval = ix.AutoReconnectInterval;   // read and set back: still 1 s
         ix.DeviceStatusChanged += (s, e) => { lock (statuses) statuses.Add(e.Value); };
         await ix.ConnectAsync();
         await Synchronised(device);
@@ -235,6 +238,27 @@ public partial class DiscoveryTests
 
         await WaitFor(() => ix.Device.Name.GetValue() == "IX moved", 20000);
         Assert.Equal("127.0.0.18", ix.ActiveIpAddress);
+        await ix.DisconnectAsync();
+    }
+
+    [Fact]
+    public async Task IXControllerMovesToANewAddressAnnouncedWhileItIsConnected()
+    {
+        await using var before = await StandIn.Start("ix.json", "ix-hop", "127.0.0.41");
+        await using var after = await StandIn.Start("ix.json", "ix-hop", "127.0.0.42", edit: s => s["device/name"] = "IX hopped");
+        using var mdns = new Makaretu.Dns.MulticastService(nics => nics.Where(n => n.NetworkInterfaceType == System.Net.NetworkInformation.NetworkInterfaceType.Loopback));
+        using var advertiser = new Makaretu.Dns.ServiceDiscovery(mdns);
+        var oldAddress = await DiscoveryFixture.Announce(advertiser, "ix-hop", "127.0.0.41");
+        var ix = new IXController(Model.IX4x4) { HostName = "ix-hop", AutoConnectDelay = 500, AutoReconnectInterval = 1 };
+        ix.AutoConnect = true;
+        await WaitFor(() => ix.Device.Name.GetValue() == "IX demo", 20000);
+
+        // The device takes a new address, announced while its connection at the old one is still up
+        await DiscoveryFixture.Announce(advertiser, "ix-hop", "127.0.0.42", oldAddress);
+        Assert.True(ix.IsConnected);
+
+        await WaitFor(() => ix.Device.Name.GetValue() == "IX hopped", 20000);
+        Assert.Equal("127.0.0.42", ix.ActiveIpAddress);
         await ix.DisconnectAsync();
     }
 }

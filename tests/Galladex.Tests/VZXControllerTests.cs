@@ -50,6 +50,7 @@ public class VZXControllerTests
         var device = await StandIn.Start("vzx.json", "vzx-restart", "127.0.0.27");
         int synchronisations = 0;
         var vzx = new VZXController(Model.VZX8, WebSocketScheme.NonSecure) { StaticIpAddress = "127.0.0.27", Username = "admin", Password = "secret", AutoReconnectInterval = 1 };
+        vzx.AutoReconnectInterval = vzx.AutoReconnectInterval;   // read and set back: still 1 s
         vzx.SynchronizationCompleted += (s, e) => Interlocked.Increment(ref synchronisations);
         await vzx.ConnectAsync();
         await WaitFor(() => synchronisations == 1);
@@ -210,6 +211,26 @@ public partial class DiscoveryTests
         await synchronised.Task.WaitAsync(TimeSpan.FromSeconds(20));
         Assert.Equal("127.0.0.26", vzx.ActiveIpAddress);
         Assert.Equal("VZX demo", vzx.Device.Name.GetValue());
+        await vzx.DisconnectAsync();
+    }
+
+    [Fact]
+    public async Task VZXControllerMovesToANewAddressAnnouncedWhileItIsConnected()
+    {
+        await using var before = await StandIn.Start("vzx.json", "vzx-hop", "127.0.0.43");
+        await using var after = await StandIn.Start("vzx.json", "vzx-hop", "127.0.0.44", edit: s => s["device/name"] = "VZX hopped");
+        using var mdns = new Makaretu.Dns.MulticastService(nics => nics.Where(n => n.NetworkInterfaceType == System.Net.NetworkInformation.NetworkInterfaceType.Loopback));
+        using var advertiser = new Makaretu.Dns.ServiceDiscovery(mdns);
+        var oldAddress = await DiscoveryFixture.Announce(advertiser, "vzx-hop", "127.0.0.43");
+        var vzx = new VZXController(Model.VZX8, WebSocketScheme.NonSecure) { HostName = "vzx-hop", Username = "admin", Password = "secret", AutoConnectDelay = 500, AutoReconnectInterval = 1 };
+        vzx.AutoConnect = true;
+        await WaitFor(() => vzx.Device.Name.GetValue() == "VZX demo", 20000);
+
+        await DiscoveryFixture.Announce(advertiser, "vzx-hop", "127.0.0.44", oldAddress);
+        Assert.True(vzx.IsConnected);
+
+        await WaitFor(() => vzx.Device.Name.GetValue() == "VZX hopped", 20000);
+        Assert.Equal("127.0.0.44", vzx.ActiveIpAddress);
         await vzx.DisconnectAsync();
     }
 }

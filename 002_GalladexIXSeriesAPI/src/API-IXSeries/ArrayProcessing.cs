@@ -51,6 +51,6 @@ public class ArrayProcessing
 
     public async Task SetPolarity(DspPolarity polarity)
     {
-        await this.polarity.SetValue(polarity.GetDescription());
+        await this.polarity.SetValue(polarity == DspPolarity.Inverting ? "inverted" : "normal");
     }
 }

@@ -152,7 +152,7 @@ namespace Galladex.IXSeriesAPI
         /// </summary>
         public int AutoReconnectInterval
         {
-            get => autoReconnectInterval;
+            get => autoReconnectInterval / 1000;
             set
             {
                 // Ensure the value is between 1 and 3600 seconds
@@ -371,7 +371,7 @@ namespace Galladex.IXSeriesAPI
             {
                 if (AutoReconnect)
                 {
-                    LogWarning($"{nameof(IXController)}: {nameof(ConnectAsync)}() timed out, attempting to reconnect in {AutoReconnectInterval} milliseconds");
+                    LogWarning($"{nameof(IXController)}: {nameof(ConnectAsync)}() timed out, attempting to reconnect in {autoReconnectInterval} milliseconds");
                     RaiseDeviceStatusChangedEvent($"Connection attempt to {host} timed out. Attempting to reconnect.");
                     _ = ReconnectAsync().SafeFireAndForget(ex => LogException($"{nameof(IXController)}: {ex.Message}"));
                 }
@@ -456,8 +456,7 @@ namespace Galladex.IXSeriesAPI
                 && e.ServiceInstance.HostName == HostName
                 && AutoReconnect
                 && hasConnected
-                && IsSessionActive
-                && !IsConnected;
+                && IsSessionActive;
 
             bool ipAddressChanged = e.ServiceInstance.HostName == HostName
                 && !string.IsNullOrEmpty(ActiveIpAddress)
@@ -517,7 +516,7 @@ namespace Galladex.IXSeriesAPI
 
                 if (AutoReconnect)
                 {
-                    await Task.Delay(AutoReconnectInterval, cancellationTokenSource?.Token ?? CancellationToken.None);
+                    await Task.Delay(autoReconnectInterval, cancellationTokenSource?.Token ?? CancellationToken.None);
                     await ConnectInternalAsync();
                 }
             }
@@ -587,7 +586,7 @@ namespace Galladex.IXSeriesAPI
             {
                 if (AutoReconnect)
                 {
-                    LogWarning($"{nameof(IXController)}: {nameof(SendCommand)}() timed out, attempting to reconnect in {AutoReconnectInterval} milliseconds");
+                    LogWarning($"{nameof(IXController)}: {nameof(SendCommand)}() timed out, attempting to reconnect in {autoReconnectInterval} milliseconds");
                 }
                 else
                 {

@@ -78,7 +78,7 @@ namespace Galladex.VZXSeriesAPI
         private int autoReconnectInterval = 5000;   // ms (5s) default
         public int AutoReconnectInterval
         {
-            get => autoReconnectInterval;
+            get => autoReconnectInterval / 1000;
             set
             {
                 // value is seconds, set the value in ms internally.
@@ -332,7 +332,7 @@ namespace Galladex.VZXSeriesAPI
             {
                 if (AutoReconnect)
                 {
-                    LogWarning($"{nameof(VZXController)}: ConnectAsync() timed out, attempting to reconnect in {AutoReconnectInterval} milliseconds");
+                    LogWarning($"{nameof(VZXController)}: ConnectAsync() timed out, attempting to reconnect in {autoReconnectInterval} milliseconds");
                     RaiseDeviceStatusChangedEvent($"Connection attempt to {host} timed out. Attempting to reconnect.");
                     ReconnectAsync().SafeFireAndForget((ex) => LogException($"{nameof(VZXController)}: {ex.Message}"));
                 }
@@ -409,7 +409,7 @@ namespace Galladex.VZXSeriesAPI
             {
                 string? ipStr = e.ServiceInstance.Addresses.FirstOrDefault()?.ToString();
                 bool isAutoConnect = (e.ServiceInstance.HostName == HostName && AutoConnect && !hasConnected);
-                bool isAutoReconnect = string.IsNullOrEmpty(StaticIpAddress) && (e.ServiceInstance.HostName == HostName && AutoReconnect && hasConnected && IsSessionActive && !IsConnected);
+                bool isAutoReconnect = string.IsNullOrEmpty(StaticIpAddress) && (e.ServiceInstance.HostName == HostName && AutoReconnect && hasConnected && IsSessionActive);
                 bool isNameMatch = (e.ServiceInstance.HostName == HostName && !string.IsNullOrEmpty(ActiveIpAddress) && ActiveIpAddress != ipStr);
 
                 if (isNameMatch)
@@ -460,7 +460,7 @@ namespace Galladex.VZXSeriesAPI
 
                 if (AutoReconnect)
                 {
-                    await Task.Delay(AutoReconnectInterval, cancellationTokenSource?.Token ?? CancellationToken.None);
+                    await Task.Delay(autoReconnectInterval, cancellationTokenSource?.Token ?? CancellationToken.None);
                     await ConnectInternalAsync();
                 }
             }
@@ -529,7 +529,7 @@ namespace Galladex.VZXSeriesAPI
                     // If there's a send timeout on a command we'll attempt to reconnect
                     if (AutoReconnect)
                     {
-                        LogWarning($"{nameof(VZXController)}: SendCommand() timed out, attempting to reconnect in {AutoReconnectInterval} milliseconds");
+                        LogWarning($"{nameof(VZXController)}: SendCommand() timed out, attempting to reconnect in {autoReconnectInterval} milliseconds");
                     }
                     else
                     {
