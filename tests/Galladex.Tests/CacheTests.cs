@@ -59,6 +59,10 @@ public class CacheTests
         Assert.Equal("_roadielink._tcp.local", instance.AdvertisedService);
         Assert.Equal(IPAddress.Parse("127.0.0.2"), Assert.Single(instance.Addresses));
         Assert.Equal(443, instance.Port);
+        // a pointer to an instance not resolved (yet) is left out of the resolved instances
+        var pointerOnly = new Message { QR = true, AA = true };
+        pointerOnly.AnswerRRs.Add(new ResourceRecord(Service, 4500, new PTRRecord("ix-half._roadielink._tcp.local")));
+        cache.AddOrUpdate(pointerOnly);
         Assert.Equal("ix-demo", Assert.Single(cache.GetResolvedServiceInstances(Service)).HostName);
         // the missing NSEC records were asked for before the instance was taken as complete
         Assert.Contains(sent.Messages, m => m.Questions.Any(q => q.QTYPE == QType.NSEC && q.QNAME == "ix-demo._roadielink._tcp.local"));
@@ -68,6 +72,9 @@ public class CacheTests
     public async Task GoodbyeAndExpiryRemoveInstances()
     {
         var (cache, resolved, removed, _) = NewCache();
+        var enumeration = new Message { QR = true, AA = true };
+        enumeration.AnswerRRs.Add(new ResourceRecord(ServiceDescriptor.ServiceEnumerator, 4500, new PTRRecord(Service)));
+        cache.AddOrUpdate(enumeration);
         cache.AddOrUpdate(Response("ix-demo", "127.0.0.2", 4500));
         cache.AddOrUpdate(Response("vzx-demo", "127.0.0.3", 4));
         await WebSocketClientTests.WaitFor(() => resolved.Count == 2);
@@ -75,8 +82,12 @@ public class CacheTests
         cache.AddOrUpdate(Response("ix-demo", "127.0.0.2", 0));
 
         bool Removed(string name) { lock (removed) return removed.Any(r => r.FQDN == $"{name}._roadielink._tcp.local"); }
-        await WebSocketClientTests.WaitFor(() => Removed("ix-demo") && Removed("vzx-demo"), 10000);
+        await WebSocketClientTests.WaitFor(() => Removed("ix-demo"));
+        Assert.False(Removed("vzx-demo"));
+        Assert.True(cache.ContainsKey(ServiceDescriptor.ServiceEnumerator));   // the service type still has an instance
+        await WebSocketClientTests.WaitFor(() => Removed("vzx-demo"), 10000);
         Assert.Empty(cache.GetResolvedServiceInstances(Service));
+        Assert.False(cache.ContainsKey(ServiceDescriptor.ServiceEnumerator));   // its last instance took the service type along
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.NetworkInformation;
 using Galladex.Discovery.MDNS;
 using Galladex.Transport;
+using Galladex.Transport.UDP;
 using Xunit;
 using ServiceProfile = Galladex.Discovery.MDNS.ServiceProfile;
 
@@ -108,6 +109,27 @@ public partial class DiscoveryTests : IClassFixture<DiscoveryFixture>
         Assert.Equal(1443, instance.Port);
         Assert.Equal(IPAddress.Parse("127.0.0.6"), Assert.Single(instance.Addresses));
         Assert.Equal("txtvers=1", Assert.Single(instance.TxtRecords));
+    }
+
+    [Fact]
+    public async Task AMessageLikeOneJustSentIsTakenOnceNoLongerRecent()
+    {
+        using var service = new DiscoveryService(fixture.Loopback);
+        Assert.True(service.StartService());
+        var response = new Message { QR = true, AA = true };
+        response.AnswerRRs.Add(new ResourceRecord("echo-host.local", 120, new ARecord(IPAddress.Parse("127.0.0.7")), true));
+        byte[] bytes = response.Encode().SelectMany(chunk => chunk).ToArray();
+
+        // Sent late in a second, so that the same bytes from another host 400 ms later arrive in the next one
+        while (DateTime.Now.Millisecond is < 800 or > 850)
+            await Task.Delay(1);
+        await service.SendTestMessageAsync(response);
+        await Task.Delay(100);
+        service.TryRemoveRecord("echo-host.local");   // whatever its own copy looping back did
+        await Task.Delay(300);
+        service.OnDataIn(null, new UdpDataTransferEventArgs(TransportResult.Success, bytes, bytes.Length, new IPEndPoint(IPAddress.Parse("127.0.0.8"), 5353)));
+
+        Assert.True(service.Cache.ContainsKey("echo-host.local"));
     }
 
     [Fact]

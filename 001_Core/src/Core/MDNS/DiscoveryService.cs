@@ -454,7 +454,7 @@ namespace Galladex.Discovery.MDNS
 
             // Check to see if we've recently sent this response
             if (recentMessages.TryGetValue(buffer, out DateTime nonagon) &&
-                (message.TimeStamp.Millisecond - nonagon.Millisecond) < 20)
+                (message.TimeStamp - nonagon).TotalMilliseconds < 20)
             {
                 /*
                  * RFC 6762 7.1.  Duplicate Question Suppression

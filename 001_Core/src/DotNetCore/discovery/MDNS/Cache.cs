@@ -164,9 +164,9 @@ public class Cache : LoggingRoot
     {
         foreach (var pointer in pointers.Resources)
         {
-            if (pointer.RDATA is PTRRecord ptr)
+            if (pointer.RDATA is PTRRecord ptr && LookupServiceInstance(ptr.DomainName) is ResolvedServiceInstance instance)
             {
-                yield return LookupServiceInstance(ptr.DomainName)!;
+                yield return instance;
             }
         }
     }
@@ -775,9 +775,9 @@ public class Cache : LoggingRoot
 
         if (this.cache.TryGetValue(ServiceDescriptor.ServiceEnumerator, out var serviceTypeNode))
         {
-            var serviceTypeRecord = serviceTypeNode!.Resources.FirstOrDefault(r => r.RDATA is PTRRecord ptr && ptr.DomainName == rr.NAME);
+            var serviceTypeRecord = serviceTypeNode!.Resources.FirstOrDefault(r => r.RDATA is PTRRecord ptr && ptr.DomainName == serviceType);
 
-            if (serviceTypeRecord != null)
+            if (serviceTypeRecord != null && !this.cache.ContainsKey(serviceType))
             {
                 serviceTypeNode.Resources.Remove(serviceTypeRecord);
             }
