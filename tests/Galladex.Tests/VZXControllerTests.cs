@@ -104,6 +104,7 @@ public class VZXControllerTests
         await vzx.Device.VirtualMixer.MicInputs[7].EnableAutoMix.SetValue(true);
         await vzx.Device.CloneAuxInputEqConfig(1, 3);
         await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => vzx.Device.CloneMicInputAgcConfig(0, 8));
+        Assert.Throws<ArgumentOutOfRangeException>(() => new VZXIndexedProperty<float>(vzx, -1));
         await vzx.Device.MediaPlayers[2].StartMediaPlayback("media/chime.mp3");
         await vzx.Device.MediaPlayers[2].StopMediaPlayback();
         await vzx.Device.Time.SetNtpServers(new[] { "ntp1.local", "ntp2.local" });

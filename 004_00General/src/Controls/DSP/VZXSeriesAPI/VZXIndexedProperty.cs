@@ -22,7 +22,7 @@ namespace Galladex.VZXSeriesAPI
         public VZXIndexedProperty(VZXController controller, int idx)
             : base(controller)
         {
-            if (index < 0)
+            if (idx < 0)
                 throw new ArgumentOutOfRangeException("Index cannot be negative.");
 
             index = idx;
