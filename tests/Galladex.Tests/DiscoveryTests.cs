@@ -27,7 +27,7 @@ public sealed class DiscoveryFixture
     }
 
     /// <summary>
-    /// Announces <paramref name="hostName"/> at <paramref name="address"/> as a device does, after a goodbye for the
+    /// Announces <paramref name="hostName"/> at <paramref name="address"/> through a started advertiser as a device does, after a goodbye for the
     /// profile announced <paramref name="before"/> once the cache has dropped it.
     /// </summary>
     public static async Task<Makaretu.Dns.ServiceProfile> Announce(Makaretu.Dns.ServiceDiscovery advertiser, string hostName, string address, Makaretu.Dns.ServiceProfile? before = null)
@@ -39,8 +39,6 @@ public sealed class DiscoveryFixture
         }
         var profile = new Makaretu.Dns.ServiceProfile(hostName, "_roadielink._tcp", 443, new[] { IPAddress.Parse(address) });
         advertiser.Advertise(profile);
-        if (before == null)
-            advertiser.Mdns.Start();
         advertiser.Announce(profile);
         return profile;
     }

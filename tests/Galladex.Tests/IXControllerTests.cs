@@ -248,6 +248,7 @@ public partial class DiscoveryTests
         await using var after = await StandIn.Start("ix.json", "ix-hop", "127.0.0.42", edit: s => s["device/name"] = "IX hopped");
         using var mdns = new Makaretu.Dns.MulticastService(nics => nics.Where(n => n.NetworkInterfaceType == System.Net.NetworkInformation.NetworkInterfaceType.Loopback));
         using var advertiser = new Makaretu.Dns.ServiceDiscovery(mdns);
+        mdns.Start();
         var oldAddress = await DiscoveryFixture.Announce(advertiser, "ix-hop", "127.0.0.41");
         var ix = new IXController(Model.IX4x4) { HostName = "ix-hop", AutoConnectDelay = 500, AutoReconnectInterval = 1 };
         ix.AutoConnect = true;

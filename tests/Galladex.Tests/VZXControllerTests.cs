@@ -222,6 +222,7 @@ public partial class DiscoveryTests
         await using var after = await StandIn.Start("vzx.json", "vzx-hop", "127.0.0.44", edit: s => s["device/name"] = "VZX hopped");
         using var mdns = new Makaretu.Dns.MulticastService(nics => nics.Where(n => n.NetworkInterfaceType == System.Net.NetworkInformation.NetworkInterfaceType.Loopback));
         using var advertiser = new Makaretu.Dns.ServiceDiscovery(mdns);
+        mdns.Start();
         var oldAddress = await DiscoveryFixture.Announce(advertiser, "vzx-hop", "127.0.0.43");
         var vzx = new VZXController(Model.VZX8, WebSocketScheme.NonSecure) { HostName = "vzx-hop", Username = "admin", Password = "secret", AutoConnectDelay = 500, AutoReconnectInterval = 1 };
         vzx.AutoConnect = true;
