@@ -201,6 +201,20 @@ public class IXControllerTests
         Assert.False(ix.IsSessionActive);
         Assert.False(ix.IsConnected);
     }
+
+    [Fact]
+    public async Task RefusedConnectEndsTheSessionAndALaterConnectSucceeds()
+    {
+        var ix = new IXController(Model.IX4x4) { StaticIpAddress = "127.0.0.20", AutoReconnect = false };
+        await ix.ConnectAsync();   // nothing listens there yet: refused
+        await WaitFor(() => !ix.IsSessionActive);
+        Assert.Equal("Connection attempt to 127.0.0.20 timed out.\nPlease check the device and network connections then try again.", ix.DeviceStatus);
+
+        await using var device = await StandIn.Start("ix.json", "ix-refused", "127.0.0.20");
+        await ix.ConnectAsync();
+        await Synchronised(device);
+        await ix.DisconnectAsync();
+    }
 }
 
 public partial class DiscoveryTests
