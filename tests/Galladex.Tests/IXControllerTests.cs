@@ -234,6 +234,18 @@ public partial class DiscoveryTests
     }
 
     [Fact]
+    public async Task IXControllerConnectedBeforeDiscoveryConnectsWhenTheInstanceResolves()
+    {
+        var ix = new IXController(Model.IX4x4) { HostName = "ix-late" };
+        await ix.ConnectAsync();
+        Assert.EndsWith("waiting for discovery.", ix.DeviceStatus);
+
+        await using var device = await StandIn.Start("ix.json", "ix-late", "127.0.0.45", advertise: true);
+        await WaitFor(() => ix.Device.Name.GetValue() == "IX demo", 20000);
+        await ix.DisconnectAsync();
+    }
+
+    [Fact]
     public async Task IXControllerFollowsItsDeviceToANewAddress()
     {
         var device = await StandIn.Start("ix.json", "ix-moving", "127.0.0.17", advertise: true);

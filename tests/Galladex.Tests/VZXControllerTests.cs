@@ -216,6 +216,18 @@ public partial class DiscoveryTests
     }
 
     [Fact]
+    public async Task VZXControllerConnectedBeforeDiscoveryConnectsWhenTheInstanceResolves()
+    {
+        var vzx = new VZXController(Model.VZX8, WebSocketScheme.NonSecure) { HostName = "vzx-late", Username = "admin", Password = "secret" };
+        await vzx.ConnectAsync();
+        Assert.EndsWith("waiting for discovery.", vzx.DeviceStatus);
+
+        await using var device = await StandIn.Start("vzx.json", "vzx-late", "127.0.0.46", advertise: true);
+        await WaitFor(() => vzx.Device.Name.GetValue() == "VZX demo", 20000);
+        await vzx.DisconnectAsync();
+    }
+
+    [Fact]
     public async Task VZXControllerMovesToANewAddressAnnouncedWhileItIsConnected()
     {
         await using var before = await StandIn.Start("vzx.json", "vzx-hop", "127.0.0.43");

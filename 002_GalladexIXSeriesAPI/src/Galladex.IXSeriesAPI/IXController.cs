@@ -449,7 +449,7 @@ namespace Galladex.IXSeriesAPI
 
             // Check if this is the device we want to connect to (by hostname)
             bool shouldConnect = e.ServiceInstance.HostName == HostName
-                && AutoConnect
+                && (AutoConnect || IsSessionActive)
                 && !hasConnected;
 
             bool shouldReconnect = string.IsNullOrEmpty(StaticIpAddress)

@@ -408,7 +408,7 @@ namespace Galladex.VZXSeriesAPI
             try
             {
                 string? ipStr = e.ServiceInstance.Addresses.FirstOrDefault()?.ToString();
-                bool isAutoConnect = (e.ServiceInstance.HostName == HostName && AutoConnect && !hasConnected);
+                bool isAutoConnect = (e.ServiceInstance.HostName == HostName && (AutoConnect || IsSessionActive) && !hasConnected);
                 bool isAutoReconnect = string.IsNullOrEmpty(StaticIpAddress) && (e.ServiceInstance.HostName == HostName && AutoReconnect && hasConnected && IsSessionActive);
                 bool isNameMatch = (e.ServiceInstance.HostName == HostName && !string.IsNullOrEmpty(ActiveIpAddress) && ActiveIpAddress != ipStr);
 
