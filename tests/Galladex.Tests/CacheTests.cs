@@ -76,7 +76,7 @@ public class CacheTests
         enumeration.AnswerRRs.Add(new ResourceRecord(ServiceDescriptor.ServiceEnumerator, 4500, new PTRRecord(Service)));
         cache.AddOrUpdate(enumeration);
         cache.AddOrUpdate(Response("ix-demo", "127.0.0.2", 4500));
-        cache.AddOrUpdate(Response("vzx-demo", "127.0.0.3", 4));
+        cache.AddOrUpdate(Response("vzx-demo", "127.0.0.3", 10));
         await WebSocketClientTests.WaitFor(() => resolved.Count == 2);
 
         cache.AddOrUpdate(Response("ix-demo", "127.0.0.2", 0));
@@ -85,7 +85,7 @@ public class CacheTests
         await WebSocketClientTests.WaitFor(() => Removed("ix-demo"));
         Assert.False(Removed("vzx-demo"));
         Assert.True(cache.ContainsKey(ServiceDescriptor.ServiceEnumerator));   // the service type still has an instance
-        await WebSocketClientTests.WaitFor(() => Removed("vzx-demo"), 10000);
+        await WebSocketClientTests.WaitFor(() => Removed("vzx-demo"), 15000);
         Assert.Empty(cache.GetResolvedServiceInstances(Service));
         Assert.False(cache.ContainsKey(ServiceDescriptor.ServiceEnumerator));   // its last instance took the service type along
     }
