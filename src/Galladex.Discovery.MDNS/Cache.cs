@@ -53,8 +53,8 @@ public class Cache : LoggingRoot
         this.LogLevelThreshold = LogLevel.Verbose;
 
         this.cache = new ConcurrentDictionary<DomainName, Node>();
-        this.ttlTimer = new Timer(OnTtlTick, null, ttlInterval, -1);
-        this.pauseResolverTimer = new Timer(OnPauseResolverTick, null, -1, -1);
+        this.ttlTimer = new Timer(OnTtlTick, null, ttlInterval, Timeout.Infinite);
+        this.pauseResolverTimer = new Timer(OnPauseResolverTick, null, Timeout.Infinite, Timeout.Infinite);
         this.dispatcher = dispatcher;
     }
 
@@ -138,7 +138,7 @@ public class Cache : LoggingRoot
     public void PauseResolver()
     {
         this.IsSuspended = true;
-        this.pauseResolverTimer!.Change(pauseResolverInterval, -1);
+        this.pauseResolverTimer!.Change(pauseResolverInterval, Timeout.Infinite);
     }
 
     void OnPauseResolverTick(object? state)
@@ -202,7 +202,6 @@ public class Cache : LoggingRoot
             .Where(rr => rr.TTL > 1)
             .Select(rr => rr.RDATA)
             .OfType<SRVRecord>()
-            .Select(rdata => rdata)
             .FirstOrDefault();
 
         if (srv == null) return Enumerable.Empty<IPAddress>();
@@ -271,7 +270,6 @@ public class Cache : LoggingRoot
             .Where(rr => rr.TTL > 1)
             .Select(rr => rr.RDATA)
             .OfType<SRVRecord>()
-            .Select(rdata => rdata)
             .FirstOrDefault();
 
         return srv is null ? false : this.TryGetNode(srv.TARGET, out var host) && host.IsResolved;
@@ -404,7 +402,6 @@ public class Cache : LoggingRoot
             .Where(rr => rr.TTL > 1)
             .Select(rr => rr.RDATA)
             .OfType<SRVRecord>()
-            .Select(rdata => rdata)
             .FirstOrDefault();
 
         if (srv == null) return null;
@@ -449,12 +446,11 @@ public class Cache : LoggingRoot
         var nsec = host.Resources
             .Select(rr => rr.RDATA)
             .OfType<NSECRecord>()
-            .Select(rdata => rdata)
             .FirstOrDefault();
 
         HashSet<Question>? missingQuestions = new HashSet<Question>();
 
-        if (nsec == (NSECRecord?)null && host.AskedForMissingCount < Math.Min(MissingRetries, 2))
+        if (nsec == null && host.AskedForMissingCount < Math.Min(MissingRetries, 2))
         {
             missingQuestions.Add(new Question(host.Name, QType.NSEC, QClass.IN, false));
 
@@ -468,24 +464,24 @@ public class Cache : LoggingRoot
                 missingQuestions.Add(new Question(host.Name, QType.AAAA, QClass.IN, false));
             }
         }
-        else if (nsec != (NSECRecord?)null && host.AskedForMissingCount < MissingRetries)
+        else if (nsec != null && host.AskedForMissingCount < MissingRetries)
         {
-            var isA_Missing = nsec.IncludedBitMapTypes.Contains(Type.A);
-            var isAAAA_Missing = nsec.IncludedBitMapTypes.Contains(Type.AAAA);
+            var nsecListsA = nsec.IncludedBitMapTypes.Contains(Type.A);
+            var nsecListsAAAA = nsec.IncludedBitMapTypes.Contains(Type.AAAA);
 
-            if (isA_Missing && !a)
+            if (nsecListsA && !a)
             {
                 missingQuestions.Add(new Question(host.Name, QType.A, QClass.IN, false));
             }
 
-            if (isAAAA_Missing && !aaaa)
+            if (nsecListsAAAA && !aaaa)
             {
                 missingQuestions.Add(new Question(host.Name, QType.AAAA, QClass.IN, false));
             }
 
             if (!missingQuestions.Any()) return host.IsComplete = a || aaaa;
         }
-        else if (nsec == (NSECRecord?)null)
+        else if (nsec == null)
         {
             return host.IsComplete = a || aaaa;
         }
@@ -541,7 +537,7 @@ public class Cache : LoggingRoot
     private void OnTtlTick(object? state)
     {
         try { FindStaleTTLs(); }
-        finally { this.ttlTimer!.Change(ttlInterval, -1); }
+        finally { this.ttlTimer!.Change(ttlInterval, Timeout.Infinite); }
     }
 
     // Find records where TTL is zero or is about to expire, and either remove or update them
@@ -746,7 +742,7 @@ public class Cache : LoggingRoot
     {
         var pointerName = rr.NAME.GetRangeOfLabels(rr.NAME.Labels.Count - 3, 0);
 
-        if (this.cache.TryGetValue((DomainName)pointerName, out var pointerNode))
+        if (this.cache.TryGetValue(pointerName, out var pointerNode))
         {
             var pointerRecord = pointerNode!.Resources.FirstOrDefault(r => r.RDATA is PTRRecord ptr && ptr.DomainName == rr.NAME);
 
@@ -761,7 +757,7 @@ public class Cache : LoggingRoot
     {
         var pointerName = rr.NAME.GetRangeOfLabels(rr.NAME.Labels.Count - 3, 0);
 
-        if (this.cache.TryGetValue((DomainName)pointerName, out var pointerNode) && pointerNode.Resources.Count == 0)
+        if (this.cache.TryGetValue(pointerName, out var pointerNode) && pointerNode.Resources.Count == 0)
         {
             this.cache.TryRemove(pointerNode.Name, out var value);
 

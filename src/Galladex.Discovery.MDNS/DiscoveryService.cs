@@ -102,19 +102,19 @@ namespace Galladex.Discovery.MDNS
                     return result;
                 }
 
-                IPEndPoint? ipGlobalProperties = null;
+                IPEndPoint? endPoint = null;
 
-                IPAddress? addr = NetworkInformation.GetAdapterIPAddress(NetworkInterface!);
+                IPAddress? addr = NetworkInformation.GetAdapterIPAddress(NetworkInterface);
                 if (addr != null)
-                    ipGlobalProperties = new IPEndPoint(addr!, MulticastPort);
+                    endPoint = new IPEndPoint(addr, MulticastPort);
 
-                if (ipGlobalProperties == null)
+                if (endPoint == null)
                 {
                     LogWarning($"DiscoveryService: Network interface {NetworkInterface.Name} does not have an IPv4 address");
                     return result;
                 }
 
-                localEndPoint = ipGlobalProperties;
+                localEndPoint = endPoint;
             }
 
             try
@@ -320,12 +320,11 @@ namespace Galladex.Discovery.MDNS
         private async Task RunQueryAsync()
         {
             queryTimer.Start();
-            const QType QTYPE = QType.PTR;
             Message message = new Message();
 
             foreach (DomainName service in queriedServices)
             {
-                Question question = new Question(service, QTYPE, QClass.Internet, false);
+                Question question = new Question(service, QType.PTR, QClass.Internet, false);
                 message.AddQuestion(question);
 
                 // See if we have this PTR record cached already
@@ -374,7 +373,7 @@ namespace Galladex.Discovery.MDNS
                 if (checkDuplicate)
                 {
                     // Check to see if we've recently sent this response
-                    if (recentMessages.TryGetValue(buffer, out DateTime nonagon))
+                    if (recentMessages.TryGetValue(buffer, out _))
                     {
                         LogDebug($"{nameof(DiscoveryService)} [{transport.LocalEndPoint}]: discarding duplicate message.");
                         return 0;
@@ -412,11 +411,9 @@ namespace Galladex.Discovery.MDNS
 
                 var chunks = message.Encode();
 
+                foreach (byte[] chunk in chunks)
                 {
-                    foreach (byte[] chunk in chunks)
-                    {
-                        unicast.SendAsync(querier, chunk).SafeFireAndForget(ex => LogException(ex.ToString()));
-                    }
+                    unicast.SendAsync(querier, chunk).SafeFireAndForget(ex => LogException(ex.ToString()));
                 }
             }
             catch (Exception ex)
@@ -453,8 +450,8 @@ namespace Galladex.Discovery.MDNS
             }
 
             // Check to see if we've recently sent this response
-            if (recentMessages.TryGetValue(buffer, out DateTime nonagon) &&
-                (message.TimeStamp - nonagon).TotalMilliseconds < 20)
+            if (recentMessages.TryGetValue(buffer, out DateTime sentAt) &&
+                (message.TimeStamp - sentAt).TotalMilliseconds < 20)
             {
                 /*
                  * RFC 6762 7.1.  Duplicate Question Suppression

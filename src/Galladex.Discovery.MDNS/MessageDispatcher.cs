@@ -41,7 +41,7 @@ public class MessageDispatcher : LoggingRoot
     /// <summary>
     /// Id counter.
     /// </summary>
-    private int Id;
+    private int idCounter;
 
     /// <summary>
     /// Reference to the dispatcher service
@@ -101,7 +101,7 @@ public class MessageDispatcher : LoggingRoot
     public MessageDispatcher(IDispatcherService dispatcher)
     {
         this.dispatcher = dispatcher;
-        scheduleTimer = new Timer(OnTick, null, timerInterval, -1);
+        scheduleTimer = new Timer(OnTick, null, timerInterval, Timeout.Infinite);
     }
 
     #endregion
@@ -110,13 +110,13 @@ public class MessageDispatcher : LoggingRoot
     /// Enqueues a message to be sent immediately after the specified delay.
     /// </summary>
     /// <param name="message">The <see cref="Message"> to send.</param>
-    /// <param name="delay">The number of miniseconds to wait before processing the message.</param>
+    /// <param name="delay">The number of milliseconds to wait before processing the message.</param>
     /// <param name="interval">The interval to delay between subsequent repetitions of the message.</param>
     /// <param name="count">The number of repetititions to dispatch.</param>
     /// <param name="increment">If true, each subsequent iteration shall have twice the interval since 
     /// the previous one. 
     /// <para>NB: Overall interval will not be longer than one minute.</para></param>
-    /// <param name="recepient">A recepient for the message.</param>
+    /// <param name="recipient">A recipient for the message.</param>
     /// <returns>The id of the scheduled message.</returns>
     public int Enqueue(Message message, int delay, int interval, int count, bool increment = false, IPEndPoint? recipient = null)
     {
@@ -132,13 +132,13 @@ public class MessageDispatcher : LoggingRoot
     /// the specified number of times, after the specified delay.
     /// </summary>
     /// <param name="message">The <see cref="Message"> to send.</param>
-    /// <param name="delay">The number of miniseconds to wait before sending the message.</param>
+    /// <param name="delay">The number of milliseconds to wait before sending the message.</param>
     /// <param name="interval">The interval to delay between subsequent repetitions of the message.</param>
     /// <param name="count">The number of repetititions to dispatch.</param>
     /// <param name="increment">If true, each subsequent iteration shall have twice the interval since 
     /// the previous one. 
     /// <para>NB: Overall interval will not be longer than one minute.</para></param>
-    /// <param name="recepient">A recepient for the message.</param>
+    /// <param name="recipient">A recipient for the message.</param>
     /// <returns>The id of the scheduled message.</returns>
 
     public int Schedule(Message message, int delay, int interval, int count, bool increment = false, IPEndPoint? recipient = null)
@@ -156,13 +156,13 @@ public class MessageDispatcher : LoggingRoot
     /// interval.
     /// </summary>
     /// <param name="message">The <see cref="Message"> to send.</param>
-    /// <param name="delay">The number of miniseconds to wait before sending the message.</param>
+    /// <param name="delay">The number of milliseconds to wait before sending the message.</param>
     /// <param name="interval">The interval to delay between subsequent repetitions of the message.</param>
     /// <param name="count">The number of repetititions to dispatch; if interval is 0, count will automatically
     /// be set to 1.</param>
     /// <param name="increment">If true, each subsequent iteration shall have twice the interval since 
     /// the previous one. Note that overall interval still shall not be longer than one minute.</param>
-    /// <param name="recepient">A recepient for the message.</param>
+    /// <param name="recipient">A recipient for the message.</param>
     /// <remarks>
     /// Aggregating a message in a context not isolated by a delay will cause the aggregation to be
     /// added to the previous aggregate. Every aggregate scheduled has the same id.
@@ -199,7 +199,7 @@ public class MessageDispatcher : LoggingRoot
         if (delay < 0)
             throw new ArgumentOutOfRangeException("delay cannot be negative");
 
-        if (count == -1)
+        if (count == Infinite)
         {
             if (interval < 1)
             {
@@ -217,7 +217,7 @@ public class MessageDispatcher : LoggingRoot
     }
     private int GetNextId()
     {
-        return Interlocked.Increment(ref Id);
+        return Interlocked.Increment(ref idCounter);
     }
 
     /// <summary>
@@ -256,7 +256,7 @@ public class MessageDispatcher : LoggingRoot
         }
         finally
         {
-            scheduleTimer?.Change(timerInterval, -1);
+            scheduleTimer?.Change(timerInterval, Timeout.Infinite);
         }
     }
 

@@ -87,7 +87,7 @@ internal class ScheduledMessage
     /// <returns>True if the message needs to be rescheduled. False otherwise.</returns>
     public bool MoveNext()
     {
-        if (Count != -1)
+        if (Count != MessageDispatcher.Infinite)
         {
             counter--;
             if (Interval == 0 || counter < 1)
