@@ -44,8 +44,8 @@ namespace Galladex.IXSeriesAPI
 
         public ChannelStatus(IXController controller, string path, int channelIdx)
         {
-            string mDBKeyPathMask = path + "stateFlags/faultMask";
-            string mDBKeyPathFlag = path + "stateFlags/value";
+            string maskPath = path + "stateFlags/faultMask";
+            string flagPath = path + "stateFlags/value";
 
             var states = new Dictionary<ChannelStateFlags, StateFlags>
             {
@@ -66,14 +66,14 @@ namespace Galladex.IXSeriesAPI
 
             foreach (var state in states)
             {
-                maskProperties[state.Key] = new IXChannelFaultMaskProperty(controller, mDBKeyPathMask, channelIdx, state.Value);
-                flagProperties[state.Key] = new IXFaultFlagProperty(controller, mDBKeyPathFlag, state.Value);
+                maskProperties[state.Key] = new IXChannelFaultMaskProperty(controller, maskPath, channelIdx, state.Value);
+                flagProperties[state.Key] = new IXFaultFlagProperty(controller, flagPath, state.Value);
             }
 
             // linked
             Enum[] gainReductionStates = { StateFlags.GainReductionLo, StateFlags.GainReductionHi };
-            maskProperties[ChannelStateFlags.GainReduction] = new IXChannelFaultMaskProperty(controller, mDBKeyPathMask, channelIdx, gainReductionStates);
-            flagProperties[ChannelStateFlags.GainReduction] = new IXFaultFlagProperty(controller, mDBKeyPathFlag, gainReductionStates);
+            maskProperties[ChannelStateFlags.GainReduction] = new IXChannelFaultMaskProperty(controller, maskPath, channelIdx, gainReductionStates);
+            flagProperties[ChannelStateFlags.GainReduction] = new IXFaultFlagProperty(controller, flagPath, gainReductionStates);
         }
 
         private IXChannelFaultMaskProperty GetMask(ChannelStateFlags flag)

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Galladex.IXSeriesAPI;
 using Galladex.Utilities;
 
 namespace Galladex.IXSeriesAPI

@@ -251,9 +251,9 @@ namespace Galladex.IXSeriesAPI
             var watchdogFlags = new Enum[]{ StateFlags.WatchdogHw, StateFlags.WatchdogZynq, StateFlags.WatchdogSmps, StateFlags.WatchdogDccd1, StateFlags.WatchdogDccd2, StateFlags.WatchdogHelper, StateFlags.WatchdogDsp };
             this.maskProperties[DeviceStateFlags.SoftwareError] = new IXFaultMaskProperty(controller, maskPath, watchdogFlags);
             this.flagProperties[DeviceStateFlags.SoftwareError] = new IXFaultFlagProperty(controller, flagPath, watchdogFlags);
-            var dspUpdateFlags = new Enum[] { StateFlags.UpdatingHelper, StateFlags.UpdatingDccd, StateFlags.UpdatingSmps, StateFlags.UpdatingZynq };
-            this.maskProperties[DeviceStateFlags.FirmwareUpdate] = new IXFaultMaskProperty(controller, maskPath, dspUpdateFlags);
-            this.flagProperties[DeviceStateFlags.FirmwareUpdate] = new IXFaultFlagProperty(controller, flagPath, dspUpdateFlags);
+            var firmwareUpdateFlags = new Enum[] { StateFlags.UpdatingHelper, StateFlags.UpdatingDccd, StateFlags.UpdatingSmps, StateFlags.UpdatingZynq };
+            this.maskProperties[DeviceStateFlags.FirmwareUpdate] = new IXFaultMaskProperty(controller, maskPath, firmwareUpdateFlags);
+            this.flagProperties[DeviceStateFlags.FirmwareUpdate] = new IXFaultFlagProperty(controller, flagPath, firmwareUpdateFlags);
         }
         /// <summary>
         /// Collect Error Mask Property

@@ -31,8 +31,8 @@ public class DspAGC
     private IXChannelProperty<float> release;
     public IIXProperty<float> Release => release;
 
-    private IXReadOnlyArrayItemProperty<float> gr;
-    public IIXReadOnlyArrayProperty<float> GainReduction => gr;
+    private IXReadOnlyArrayItemProperty<float> gainReduction;
+    public IIXReadOnlyArrayProperty<float> GainReduction => gainReduction;
 
     public DspAGC(IXController controller, string path, int channelIdx)
     {
@@ -136,7 +136,7 @@ public class DspAGC
             release.MethodName = "setNetInputAgcReleaseTime";
 
         int ch = (isMicInput) ? (int)IXVuMeterChannelLayout.DspAGC_MicInput : (int)IXVuMeterChannelLayout.DspAGC_NetInput;
-        gr = new IXReadOnlyArrayItemProperty<float>(controller, ch + channelIdx)
+        gainReduction = new IXReadOnlyArrayItemProperty<float>(controller, ch + channelIdx)
         {
             DBKey = "device/supermeter/vus"
         };

@@ -25,8 +25,8 @@ public class DspCompressor
     private IXChannelProperty<float> release;
     public IIXProperty<float> Release => release;
 
-    private IXReadOnlyArrayItemProperty<float> gr;
-    public IIXReadOnlyArrayProperty<float> GainReduction => gr;
+    private IXReadOnlyArrayItemProperty<float> gainReduction;
+    public IIXReadOnlyArrayProperty<float> GainReduction => gainReduction;
 
     public DspCompressor(IXController controller, string path, int channelIdx)
     {
@@ -107,7 +107,7 @@ public class DspCompressor
             release.MethodName = "setNetInputCompressorReleaseTime";
 
         int ch = (isMicInput) ? (int)IXVuMeterChannelLayout.DspCompressor_MicInput : (int)IXVuMeterChannelLayout.DspCompressor_NetInput;
-        gr = new IXReadOnlyArrayItemProperty<float>(controller, ch + channelIdx)
+        gainReduction = new IXReadOnlyArrayItemProperty<float>(controller, ch + channelIdx)
         {
             DBKey = "device/supermeter/vus"
         };

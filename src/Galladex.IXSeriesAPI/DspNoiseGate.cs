@@ -22,8 +22,8 @@ public class DspNoiseGate
     private IXChannelProperty<float> hold;
     public IIXProperty<float> Hold => hold;
 
-    private IXReadOnlyArrayItemProperty<float> gr;
-    public IIXReadOnlyArrayProperty<float> GainReduction => gr;
+    private IXReadOnlyArrayItemProperty<float> gainReduction;
+    public IIXReadOnlyArrayProperty<float> GainReduction => gainReduction;
 
     public DspNoiseGate(IXController controller, string path, int channelIdx)
     {
@@ -94,7 +94,7 @@ public class DspNoiseGate
             hold.MethodName = "setNetInputNoiseGateHoldTime";
 
         int ch = (isMicInput) ? (int)IXVuMeterChannelLayout.DspNoiseGate_MicInput : (int)IXVuMeterChannelLayout.DspNoiseGate_NetInput;
-        gr = new IXReadOnlyArrayItemProperty<float>(controller, ch + channelIdx)
+        gainReduction = new IXReadOnlyArrayItemProperty<float>(controller, ch + channelIdx)
         {
             DBKey = "device/supermeter/vus"
         };

@@ -109,11 +109,11 @@ namespace Galladex.IXSeriesAPI
 
         private void OnMaskChanged(object? sender, IndexedEventArgs<bool> e)
         {
-            bool masksOff = masks.All(mask => mask.GetValue());
+            bool allMasksSet = masks.All(mask => mask.GetValue());
 
-            if (maskStatus != masksOff)
+            if (maskStatus != allMasksSet)
             {
-                maskStatus = masksOff;
+                maskStatus = allMasksSet;
                 RaiseValueChangedEvent(maskStatus);
             }
         }

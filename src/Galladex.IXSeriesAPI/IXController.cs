@@ -379,34 +379,30 @@ namespace Galladex.IXSeriesAPI
                 {
                     LogWarning($"{nameof(IXController)}: {nameof(ConnectAsync)}() timed out, connection aborted");
                     RaiseDeviceStatusChangedEvent($"Connection attempt to {host} timed out.\nPlease check the device and network connections then try again.");
-                    _ = DisconnectEx1Async().SafeFireAndForget(ex => LogException($"{nameof(IXController)}: {ex.Message}"));
+                    _ = EndSessionAsync().SafeFireAndForget(ex => LogException($"{nameof(IXController)}: {ex.Message}"));
                 }
             }
             catch (OperationCanceledException)
             {
                 LogDebug($"{nameof(IXController)}: {nameof(ConnectAsync)}() connection attempt cancelled");
             }
-            catch
-            {
-                throw;
-            }
         }
 
         public async Task DisconnectAsync()
         {
             RaiseDeviceStatusChangedEvent($"{ActiveIpAddress} is disconnected");
-            await DisconnectEx1Async();
+            await EndSessionAsync();
         }
-        private async Task DisconnectEx1Async()
+        private async Task EndSessionAsync()
         {
             if (!IsSessionActive)
                 return;
 
             IsSessionActive = false;
-            await DisconnectEx2Async();
+            await CloseConnectionAsync();
         }
 
-        private async Task DisconnectEx2Async()
+        private async Task CloseConnectionAsync()
         {
             StopPolling();
             ixData.Clear();
@@ -432,7 +428,7 @@ namespace Galladex.IXSeriesAPI
                 }
                 else
                 {
-                    _ = DisconnectEx1Async().SafeFireAndForget(ex => LogException($"{nameof(IXController)}: {ex.Message}"));
+                    _ = EndSessionAsync().SafeFireAndForget(ex => LogException($"{nameof(IXController)}: {ex.Message}"));
                     RaiseDeviceStatusChangedEvent($"Lost connection to {ActiveIpAddress}. Please try reconnecting.");
                 }
             }
@@ -468,7 +464,7 @@ namespace Galladex.IXSeriesAPI
                 try
                 {
                     LogInformation($"{nameof(IXController)}: Disconnecting due to IP address change");
-                    await DisconnectEx2Async();
+                    await CloseConnectionAsync();
 
                     if (AutoReconnect && string.IsNullOrEmpty(StaticIpAddress))
                     {
@@ -512,7 +508,7 @@ namespace Galladex.IXSeriesAPI
 
             try
             {
-                await DisconnectEx2Async();
+                await CloseConnectionAsync();
 
                 if (AutoReconnect)
                 {
@@ -595,10 +591,6 @@ namespace Galladex.IXSeriesAPI
                 _ = ReconnectAsync().SafeFireAndForget(ex => LogException($"{nameof(IXController)}: {ex.Message}"));
             }
             catch (OperationCanceledException) { }
-            catch
-            {
-                throw;
-            }
         }
 
         private int GetNextMessageId()
@@ -656,7 +648,7 @@ namespace Galladex.IXSeriesAPI
                                 {
                                     // Device mismatch, disconnect
                                     isMismatch = true;
-                                    _ = DisconnectEx1Async().SafeFireAndForget(ex => LogException($"{nameof(IXController)}: {ex.Message}"));
+                                    _ = EndSessionAsync().SafeFireAndForget(ex => LogException($"{nameof(IXController)}: {ex.Message}"));
                                     LogWarning($"{nameof(IXController)}: Device mismatch. Expected: {controlSystemModel} - Actual: {remoteDeviceModel}. Cannot continue!");
                                     RaiseDeviceStatusChangedEvent($"Remote device does not match the model selected for the control system.\n" +
                                         $"Expected: {controlSystemModel} - Actual: {remoteDeviceModel}\nPlease check your settings. Cannot continue!");

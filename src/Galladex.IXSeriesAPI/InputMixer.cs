@@ -57,7 +57,7 @@ namespace Galladex.IXSeriesAPI
         /// <param name="outputIndex">The resulting output index</param>
         public void GetIndicesFromIndex(int index, out int inputIndex, out int outputIndex)
         {
-            inputIndex = (int)index / numOutputs;
+            inputIndex = index / numOutputs;
             outputIndex = index % numOutputs;
         }
         /// <summary>

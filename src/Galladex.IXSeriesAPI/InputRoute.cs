@@ -17,12 +17,12 @@ namespace Galladex.IXSeriesAPI
                 return;
             }
 
-            var Args = new Dictionary<string, object>
+            var args = new Dictionary<string, object>
             {
                 { "channelIndex", channelIndex },
                 { string.IsNullOrEmpty(JsonPropertyName) ? "value" : JsonPropertyName, value }
             };
-            await controller.SendCommand(MethodName, Args);
+            await controller.SendCommand(MethodName, args);
         }
 
         public async Task SetValue(params ChannelInputRoute[] routes)

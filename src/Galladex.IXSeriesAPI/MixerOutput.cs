@@ -63,7 +63,7 @@ namespace Galladex.IXSeriesAPI
             };
             vu = new IXReadOnlyArrayItemProperty<float>(controller, outputIdx + 24)
             {
-                DBKey = $"device/supermeter/vus",
+                DBKey = "device/supermeter/vus",
             };
         }
     }

@@ -24,11 +24,10 @@ namespace Galladex.IXSeriesAPI
             this.controller = controller;
 
             presetTitles = new Dictionary<PresetSlotName, IXReadOnlyProperty<string>>();
-            foreach (var slot in Enum.GetValues(typeof(PresetSlotName)))
+            foreach (PresetSlotName slot in Enum.GetValues(typeof(PresetSlotName)))
             {
-                var _slot = (PresetSlotName)slot;
-                var slotName = _slot.GetDescription();
-                presetTitles[_slot] = new(controller)
+                var slotName = slot.GetDescription();
+                presetTitles[slot] = new(controller)
                 {
                     DBKey = $"{path}{slotName}/title",
                     Formatter = v => slotName + ": " + v,
@@ -63,19 +62,19 @@ namespace Galladex.IXSeriesAPI
             if(!controller.IsConnected)
                 return;
 
-            var _slot = slot.GetDescription();
+            var slotName = slot.GetDescription();
             if (controller.IXData.Device.Count == 0)
             {
-                LogInformation("Presets: No device data available, cannot recall preset " + _slot);
+                LogInformation("Presets: No device data available, cannot recall preset " + slotName);
                 return;
             }
-            if (string.IsNullOrEmpty((string?)controller.IXData.Device[$"{path}{_slot}/data"]))
+            if (string.IsNullOrEmpty((string?)controller.IXData.Device[$"{path}{slotName}/data"]))
             {
-                LogInformation("Presets: Preset " + _slot + " is empty, cannot recall");
+                LogInformation("Presets: Preset " + slotName + " is empty, cannot recall");
                 return;
             }
 
-            await controller.SendCommand("recallPreset", new { slot = _slot });
+            await controller.SendCommand("recallPreset", new { slot = slotName });
         }
 
         /// <summary>
@@ -96,12 +95,12 @@ namespace Galladex.IXSeriesAPI
         /// </summary>
         public async Task SetPresetTitle(PresetSlotName slot, string title)
         {
-            var Args = new Dictionary<string, object>
+            var args = new Dictionary<string, object>
             {
                 { "slot", slot.GetDescription() },
                 { "title", title }
             };
-            await controller.SendCommand("setPresetTitle", Args);
+            await controller.SendCommand("setPresetTitle", args);
         }
     }
 }
