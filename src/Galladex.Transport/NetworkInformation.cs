@@ -132,7 +132,7 @@ namespace Galladex.Transport
         public static List<string> GetAdapterList()
         {
             NetworkInterface[] adapters = NetworkInterface.GetAllNetworkInterfaces();
-            List<string> ics = new List<string>();
+            List<string> descriptions = new List<string>();
             foreach (NetworkInterface ni in adapters)
             {
                 switch (ni.NetworkInterfaceType)
@@ -143,12 +143,12 @@ namespace Galladex.Transport
                     case NetworkInterfaceType.FastEthernetFx:
                     case NetworkInterfaceType.Wireless80211:
                     case NetworkInterfaceType.GigabitEthernet:
-                        ics.Add(ni.Description);
+                        descriptions.Add(ni.Description);
                         break;
                     default: break;
                 }
             }
-            return ics;
+            return descriptions;
         }
 
 
@@ -246,7 +246,7 @@ namespace Galladex.Transport
                     case NetworkInterfaceType.FastEthernetFx:
                     case NetworkInterfaceType.Wireless80211:
                     case NetworkInterfaceType.GigabitEthernet:
-                        if ((ni.OperationalStatus == OperationalStatus.Up && ni.SupportsMulticast))
+                        if (ni.OperationalStatus == OperationalStatus.Up && ni.SupportsMulticast)
                             return ni;
                         if (inf == null && ni.SupportsMulticast)
                             inf = ni;

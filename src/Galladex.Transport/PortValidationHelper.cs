@@ -1,3 +1,5 @@
+using System.Net;
+
 namespace Galladex.Transport
 {
     /// <summary>
@@ -12,12 +14,12 @@ namespace Galladex.Transport
         /// <returns>True, if specified port number is valid in context of a host</returns>
         public static bool ValidateHostPort(int port)
         {
-            return (port >= 0 && port <= 65535);
+            return (port >= IPEndPoint.MinPort && port <= IPEndPoint.MaxPort);
         }
 
         public static bool ValidatePeerPort(int port)
         {
-            return (port > 0 && port <= 65535);
+            return (port > IPEndPoint.MinPort && port <= IPEndPoint.MaxPort);
         }
     }
 }

@@ -32,7 +32,7 @@ namespace Galladex.Transport.WebSocket
         /// </summary>
         public WebSocketState State
         {
-            get { return (WebSocketState?)wsClient?.State ?? WebSocketState.None; }
+            get { return wsClient?.State ?? WebSocketState.None; }
         }
 
         /// <summary>
@@ -114,52 +114,45 @@ namespace Galladex.Transport.WebSocket
         /// <exception cref="Exception">Thrown when a connection error occurs.</exception>
         private async Task ConnectAsync(Uri uri, int timeout = 5000)
         {
-            try
+            if (wsClient?.State != WebSocketState.None)
             {
-                if (wsClient?.State != WebSocketState.None)
+                wsClient?.Dispose();
+                wsClient = new ClientWebSocket();
+                if (!string.IsNullOrEmpty(subProtocol)) wsClient.Options.AddSubProtocol(subProtocol);
+                wsClient.Options.RemoteCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateServerCertificate);
+            }
+
+            var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+            linkedTokenSource.CancelAfter(timeout); // connection time limit
+
+            var connectTask = wsClient.ConnectAsync(serverUri, linkedTokenSource.Token);
+            var completedTask = await Task.WhenAny(connectTask, Task.Delay(timeout, linkedTokenSource.Token));
+
+            if (completedTask != connectTask)
+            {
+                if (!cancellationToken.IsCancellationRequested)
                 {
-                    wsClient?.Dispose();
-                    wsClient = new ClientWebSocket();
-                    if (!string.IsNullOrEmpty(subProtocol)) wsClient.Options.AddSubProtocol(subProtocol);
-                    wsClient.Options.RemoteCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateServerCertificate);
-                }
-
-                var linkedToken = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-                linkedToken.CancelAfter(timeout); // connection time limit
-
-                var connectTask = wsClient.ConnectAsync(serverUri, linkedToken.Token);
-                var completedTask = await Task.WhenAny(connectTask, Task.Delay(timeout, linkedToken.Token));
-
-                if (completedTask != connectTask)
-                {
-                    if (!cancellationToken.IsCancellationRequested)
-                    {
-                        LogWarning($"{nameof(WebSocketClient)}: Connection to {uri} timed out after {timeout} milliseconds.");
-                        linkedToken.Cancel();
-                        throw new TimeoutException($"Connection to {uri} timed out after {timeout} milliseconds.");
-                    }
-                    else
-                    {
-                        LogDebug($"{nameof(WebSocketClient)}: Connection to {uri} cancelled.");
-                        throw new OperationCanceledException($"Connection to {uri} cancelled by user.");
-                    }
-                }
-
-                if (wsClient?.State == WebSocketState.Open)
-                {
-                    StartReceive();
-                    StartSendLoop();
-                    LogInformation($"{nameof(WebSocketClient)}: Connected to {uri}");
-                    RaiseIsConnectedChangedEvent(true);
+                    LogWarning($"{nameof(WebSocketClient)}: Connection to {uri} timed out after {timeout} milliseconds.");
+                    linkedTokenSource.Cancel();
+                    throw new TimeoutException($"Connection to {uri} timed out after {timeout} milliseconds.");
                 }
                 else
                 {
-                    throw new TimeoutException($"Connection to {uri} failed, WebSocket was closed by host.");
+                    LogDebug($"{nameof(WebSocketClient)}: Connection to {uri} cancelled.");
+                    throw new OperationCanceledException($"Connection to {uri} cancelled by user.");
                 }
             }
-            catch (Exception)
+
+            if (wsClient?.State == WebSocketState.Open)
             {
-                throw;
+                StartReceive();
+                StartSendLoop();
+                LogInformation($"{nameof(WebSocketClient)}: Connected to {uri}");
+                RaiseIsConnectedChangedEvent(true);
+            }
+            else
+            {
+                throw new TimeoutException($"Connection to {uri} failed, WebSocket was closed by host.");
             }
         }
 
@@ -295,10 +288,10 @@ namespace Galladex.Transport.WebSocket
                     // Wait for the response or timeout
                     if (item.ResponseTcs != null)
                     {
-                        var linkedToken = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+                        var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
                         // Set up timeout task
-                        linkedToken.CancelAfter(item.Timeout);
-                        var completedTask = await Task.WhenAny(tcs.Task, Task.Delay(item.Timeout, linkedToken.Token));
+                        linkedTokenSource.CancelAfter(item.Timeout);
+                        var completedTask = await Task.WhenAny(tcs.Task, Task.Delay(item.Timeout, linkedTokenSource.Token));
 
                         if (completedTask != tcs.Task)
                         {
