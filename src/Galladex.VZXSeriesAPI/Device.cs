@@ -190,8 +190,8 @@ namespace Galladex.VZXSeriesAPI
 			for (int i = 0; i < NumLineOutputs; i++)
 				lineOutputs[i] = new LineOutput(controller, $"{basePath}lineOut/{i}/", i);
 
-			mediaPlayers = new MediaPlayer[NumGpio];
-			for (int i = 0; i < NumGpio; i++)
+			mediaPlayers = new MediaPlayer[NumPlayerInputs];
+			for (int i = 0; i < NumPlayerInputs; i++)
 				mediaPlayers[i] = new MediaPlayer(controller, $"{basePath}mediaPlayer/{i}/", i);
 
 			storage = new Storage(controller, basePath);

@@ -32,8 +32,8 @@ namespace Galladex.VZXSeriesAPI
         private VZXInputProperty<float> release;
             public IVZXProperty<float> Release => release;
 
-        private VZXReadOnlyArrayItemProperty<float?> gr;
-            public IVZXReadOnlyArrayProperty<float?> GainReduction => gr;
+        private VZXReadOnlyArrayItemProperty<float?> gainReduction;
+            public IVZXReadOnlyArrayProperty<float?> GainReduction => gainReduction;
 
         public DspAGC(VZXController controller, string path, int inputIdx, InputType inputType)
         {
@@ -126,7 +126,7 @@ namespace Galladex.VZXSeriesAPI
                     break;
             }
 
-            gr = new VZXReadOnlyArrayItemProperty<float?>(controller, grIdx)
+            gainReduction = new VZXReadOnlyArrayItemProperty<float?>(controller, grIdx)
             {
                 DBKey = "device/supermeter/vus",
             };

@@ -11,7 +11,7 @@ public class DspCompressor
     private VZXInputProperty<float> attack;
     private VZXInputProperty<float> release;
     private VZXInputProperty<float> makeUpGain;
-    private VZXReadOnlyArrayItemProperty<float?> gr;
+    private VZXReadOnlyArrayItemProperty<float?> gainReduction;
 
     public IVZXProperty<bool> Bypass => this.bypass;
     public IVZXProperty<float> Threshold => this.threshold;
@@ -20,7 +20,7 @@ public class DspCompressor
     public IVZXProperty<float> Attack => this.attack;
     public IVZXProperty<float> Release => this.release;
     public IVZXProperty<float> MakeUpGain => this.makeUpGain;
-    public IVZXReadOnlyArrayProperty<float?> GainReduction => this.gr;
+    public IVZXReadOnlyArrayProperty<float?> GainReduction => this.gainReduction;
 
 
     public DspCompressor(VZXController controller, string path, int inputIdx, InputType inputType)
@@ -84,22 +84,22 @@ public class DspCompressor
         switch (inputType)
         {
             case InputType.Mic:
-                idx = 72 + (int)inputIdx;
+                idx = 72 + inputIdx;
                 break;
             case InputType.Aux:
-                idx = 80 + (int)inputIdx;
+                idx = 80 + inputIdx;
                 break;
             case InputType.Peripheral:
-                idx = 84 + (int)inputIdx;
+                idx = 84 + inputIdx;
                 break;
             case InputType.Player:
-                idx = 88 + (int)inputIdx;
+                idx = 88 + inputIdx;
                 break;
         }
 
-        this.gr = new VZXReadOnlyArrayItemProperty<float?>(controller, idx)
+        this.gainReduction = new VZXReadOnlyArrayItemProperty<float?>(controller, idx)
         {
-            DBKey = $"device/supermeter/vus",
+            DBKey = "device/supermeter/vus",
         };
     }
 }

@@ -12,7 +12,7 @@ public class DspDucker
     private VZXIndexedProperty<float> attack;
     private VZXIndexedProperty<float> release;
     private VZXIndexedProperty<float> hold;
-    private VZXReadOnlyArrayItemProperty<float?> gr;
+    private VZXReadOnlyArrayItemProperty<float?> gainReduction;
 
     public IVZXProperty<bool> Bypass => this.bypass;
     public IVZXProperty<bool> VoxOverride => this.voxOverride;
@@ -21,7 +21,7 @@ public class DspDucker
     public IVZXProperty<float> Attack => this.attack;
     public IVZXProperty<float> Release => this.release;
     public IVZXProperty<float> Hold => this.hold;
-    public IVZXReadOnlyArrayProperty<float?> GainReduction => this.gr;
+    public IVZXReadOnlyArrayProperty<float?> GainReduction => this.gainReduction;
 
     public DspDucker(VZXController controller, string path, int zoneIdx)
     {
@@ -79,9 +79,9 @@ public class DspDucker
             JsonPropertyName = "holdTime",
             CoerceValue = v => Math.Max(0f, Math.Min(5000f, v)),
         };
-        this.gr = new VZXReadOnlyArrayItemProperty<float?>(controller, 96 + zoneIdx)
+        this.gainReduction = new VZXReadOnlyArrayItemProperty<float?>(controller, 96 + zoneIdx)
         {
-            DBKey = $"device/supermeter/vus",
+            DBKey = "device/supermeter/vus",
         };
     }
 }

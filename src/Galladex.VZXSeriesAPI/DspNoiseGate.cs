@@ -11,7 +11,7 @@ public class DspNoiseGate
     private VZXInputProperty<float> attack;
     private VZXInputProperty<float> release;
     private VZXInputProperty<float> hold;
-    private VZXReadOnlyArrayItemProperty<float?> gr;
+    private VZXReadOnlyArrayItemProperty<float?> gainReduction;
 
     public IVZXProperty<bool> Bypass => this.bypass;
     public IVZXProperty<float> Threshold => this.threshold;
@@ -19,7 +19,7 @@ public class DspNoiseGate
     public IVZXProperty<float> Attack => this.attack;
     public IVZXProperty<float> Release => this.release;
     public IVZXProperty<float> Hold => this.hold;
-    public IVZXReadOnlyArrayProperty<float?> GainReduction => this.gr;
+    public IVZXReadOnlyArrayProperty<float?> GainReduction => this.gainReduction;
 
     public DspNoiseGate(VZXController controller, string path, int inputIdx, InputType inputType)
     {
@@ -75,22 +75,22 @@ public class DspNoiseGate
         switch (inputType)
         {
             case InputType.Mic:
-                idx = 48 + (int)inputIdx;
+                idx = 48 + inputIdx;
                 break;
             case InputType.Aux:
-                idx = 56 + (int)inputIdx;
+                idx = 56 + inputIdx;
                 break;
             case InputType.Peripheral:
-                idx = 60 + (int)inputIdx;
+                idx = 60 + inputIdx;
                 break;
             case InputType.Player:
-                idx = 64 + (int)inputIdx;
+                idx = 64 + inputIdx;
                 break;
         }
         
-        this.gr = new VZXReadOnlyArrayItemProperty<float?>(controller, idx)
+        this.gainReduction = new VZXReadOnlyArrayItemProperty<float?>(controller, idx)
         {
-            DBKey = $"device/supermeter/vus",
+            DBKey = "device/supermeter/vus",
         };
     }
 }

@@ -26,30 +26,30 @@ public class Fx
     {
         this.controller = controller;
 
-        this.micInputs = new FxSend[8];
+        this.micInputs = new FxSend[Device.NumMicInputs];
 
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < Device.NumMicInputs; i++)
         {
             this.micInputs[i] = new FxSend(controller, $"{path}micInput/{i}/", i, InputType.Mic);
         }
 
-        this.auxInputs = new FxSend[4];
+        this.auxInputs = new FxSend[Device.NumAuxInputs];
 
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < Device.NumAuxInputs; i++)
         {
             this.auxInputs[i] = new FxSend(controller, $"{path}auxInput/{i}/", i, InputType.Aux);
         }
 
-        this.periphInputs = new FxSend[4];
+        this.periphInputs = new FxSend[Device.NumPeriphInputs];
 
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < Device.NumPeriphInputs; i++)
         {
             this.periphInputs[i] = new FxSend(controller, $"{path}periphInput/{i}/", i, InputType.Peripheral);
         }
 
-        this.playerInputs = new FxSend[8];
+        this.playerInputs = new FxSend[Device.NumPlayerInputs];
 
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < Device.NumPlayerInputs; i++)
         {
             this.playerInputs[i] = new FxSend(controller, $"{path}playerInput/{i}/", i, InputType.Player);
         }

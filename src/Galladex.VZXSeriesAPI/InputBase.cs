@@ -96,22 +96,22 @@ public abstract class InputBase
         switch (inputType)
         {
             case InputType.Mic:
-                idx = (int)inputIdx;
+                idx = inputIdx;
                 break;
             case InputType.Aux:
-                idx = 8 + (int)inputIdx;
+                idx = 8 + inputIdx;
                 break;
             case InputType.Peripheral:
-                idx = 12 + (int)inputIdx;
+                idx = 12 + inputIdx;
                 break;
             case InputType.Player:
-                idx = 16 + (int)inputIdx;
+                idx = 16 + inputIdx;
                 break;
         }
 
         this.vu = new VZXReadOnlyArrayItemProperty<float?>(controller, idx)
         {
-            DBKey = $"device/supermeter/vus",
+            DBKey = "device/supermeter/vus",
         };
     }
 

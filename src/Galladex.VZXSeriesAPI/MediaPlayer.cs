@@ -27,7 +27,7 @@ namespace Galladex.VZXSeriesAPI
 
 		public MediaPlayer(VZXController controller, string path, int idx)
 		{
-			if (idx < 0 || idx >= Device.NumGpio)
+			if (idx < 0 || idx >= Device.NumPlayerInputs)
 			{
 				throw new ArgumentOutOfRangeException("idx", "Media player index is out of range.");
 			}

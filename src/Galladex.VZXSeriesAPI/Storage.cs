@@ -27,13 +27,13 @@ public class Storage
             DBKey = path + "storage/externalDetected"
         };
 
-        internalMediaStorageFiles = new MediaPlayerFile[100];
+        internalMediaStorageFiles = new MediaPlayerFile[Device.NumInternalMediaStorageFiles];
         for (int i = 0; i < internalMediaStorageFiles.Length; i++)
         {
             internalMediaStorageFiles[i] = new MediaPlayerFile(controller, $"{path}storage/internalMediaStorageFiles/{i}/");
         }
 
-        externalMediaStorageFiles = new MediaPlayerFile[100];
+        externalMediaStorageFiles = new MediaPlayerFile[Device.NumExternalMediaStorageFiles];
         for (int i = 0; i < externalMediaStorageFiles.Length; i++)
         {
             externalMediaStorageFiles[i] = new MediaPlayerFile(controller, $"{path}storage/externalMediaStorageFiles/{i}/");

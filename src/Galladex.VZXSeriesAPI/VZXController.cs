@@ -235,7 +235,7 @@ namespace Galladex.VZXSeriesAPI
                 if (string.IsNullOrEmpty(address)) return;
             }
 
-            if (!IPAddress.TryParse(address, out IPAddress? ip))
+            if (!IPAddress.TryParse(address, out _))
             {
                 LogWarning($"{nameof(VZXController)}: '{address}' is an invalid IP address, cannot continue.");
                 RaiseDeviceStatusChangedEvent($"'{address}' is an invalid IP address. Cannot continue!");
@@ -340,31 +340,30 @@ namespace Galladex.VZXSeriesAPI
                 {
                     LogWarning($"{nameof(VZXController)}: ConnectAsync() timed out, connection aborted");
                     RaiseDeviceStatusChangedEvent($"Connection attempt to {host} timed out.\nPlease check the device and network connections then try again.");
-                    DisconnectEx1Async().SafeFireAndForget((ex) => LogException($"{nameof(VZXController)}: {ex.Message}"));
+                    EndSessionAsync().SafeFireAndForget((ex) => LogException($"{nameof(VZXController)}: {ex.Message}"));
                 }
             }
             catch (OperationCanceledException)
             {
                 LogDebug($"{nameof(VZXController)}: ConnectAsync() connection attempt cancelled");
             }
-            catch (Exception) { throw; }
         }
 
         public async Task DisconnectAsync()
         {
             RaiseDeviceStatusChangedEvent($"{ActiveIpAddress} is disconnected");
-            await DisconnectEx1Async();
+            await EndSessionAsync();
         }
 
-        private async Task DisconnectEx1Async()
+        private async Task EndSessionAsync()
         {
             if (!IsSessionActive) return;
 
             IsSessionActive = false;
-            await DisconnectEx2Async();
+            await CloseConnectionAsync();
         }
 
-        private async Task DisconnectEx2Async()
+        private async Task CloseConnectionAsync()
         {
             await Logout();
             StopPolling();
@@ -391,7 +390,7 @@ namespace Galladex.VZXSeriesAPI
                 }
                 else
                 {
-                    DisconnectEx1Async().SafeFireAndForget((ex) => LogException($"{nameof(VZXController)}: {ex.Message}"));
+                    EndSessionAsync().SafeFireAndForget((ex) => LogException($"{nameof(VZXController)}: {ex.Message}"));
                     RaiseDeviceStatusChangedEvent($"Lost connection to {ActiveIpAddress}. Please try reconnecting.");
                 }
             }
@@ -407,15 +406,15 @@ namespace Galladex.VZXSeriesAPI
         {
             try
             {
-                string? ipStr = e.ServiceInstance.Addresses.FirstOrDefault()?.ToString();
+                string? ipAddress = e.ServiceInstance.Addresses.FirstOrDefault()?.ToString();
                 bool isAutoConnect = (e.ServiceInstance.HostName == HostName && (AutoConnect || IsSessionActive) && !hasConnected);
                 bool isAutoReconnect = string.IsNullOrEmpty(StaticIpAddress) && (e.ServiceInstance.HostName == HostName && AutoReconnect && hasConnected && IsSessionActive);
-                bool isNameMatch = (e.ServiceInstance.HostName == HostName && !string.IsNullOrEmpty(ActiveIpAddress) && ActiveIpAddress != ipStr);
+                bool ipAddressChanged = (e.ServiceInstance.HostName == HostName && !string.IsNullOrEmpty(ActiveIpAddress) && ActiveIpAddress != ipAddress);
 
-                if (isNameMatch)
+                if (ipAddressChanged)
                 {
                     LogInformation($"{nameof(VZXController)}: Disconnecting due to IP address change");
-                    await DisconnectEx2Async();
+                    await CloseConnectionAsync();
                     if (AutoReconnect && string.IsNullOrEmpty(StaticIpAddress))
                     {
                         RaiseDeviceStatusChangedEvent($"Disconnected from {ActiveIpAddress} due to an IP address change. Attempting to reconnect.");
@@ -456,7 +455,7 @@ namespace Galladex.VZXSeriesAPI
 
             try
             {
-                await DisconnectEx2Async();
+                await CloseConnectionAsync();
 
                 if (AutoReconnect)
                 {
@@ -518,11 +517,11 @@ namespace Galladex.VZXSeriesAPI
                 try
                 {
                     int id = GetNextMessageId();
-                    string offering = JsonConvert.SerializeObject(new JsonRpcRequest<string?, int, object?>(methodName, id, param));
+                    string request = JsonConvert.SerializeObject(new JsonRpcRequest<string?, int, object?>(methodName, id, param));
 
-                    if (methodName != "getChangeSet") LogDebug($"{nameof(VZXController)}: Sending command: {(methodName == "login" ? methodName : offering)}");
+                    if (methodName != "getChangeSet") LogDebug($"{nameof(VZXController)}: Sending command: {(methodName == "login" ? methodName : request)}");
 
-                    await wsClient.SendMessageWithResponseTimeoutAsync(offering, sendTimeout);
+                    await wsClient.SendMessageWithResponseTimeoutAsync(request, sendTimeout);
                 }
                 catch (TimeoutException)
                 {
@@ -539,7 +538,6 @@ namespace Galladex.VZXSeriesAPI
                     ReconnectAsync().SafeFireAndForget((ex) => LogException($"{nameof(VZXController)}: {ex.Message}"));
                 }
                 catch (OperationCanceledException) { }
-                catch (Exception) { throw; }
             }
         }
 
@@ -621,10 +619,10 @@ namespace Galladex.VZXSeriesAPI
                 }
                 else
                 {
-                    VZXResponse? offering = JsonConvert.DeserializeObject<VZXResponse>(e.Value);
-                    if (offering != null)
+                    VZXResponse? response = JsonConvert.DeserializeObject<VZXResponse>(e.Value);
+                    if (response != null)
                     {
-                        LogVerbose($"{nameof(VZXController)}: Command response: Method:{offering.Method}, Id:{offering.Id}, Params:{offering.Params}");
+                        LogVerbose($"{nameof(VZXController)}: Command response: Method:{response.Method}, Id:{response.Id}, Params:{response.Params}");
                     }
                 }
             }
@@ -646,7 +644,7 @@ namespace Galladex.VZXSeriesAPI
         }
         #endregion
 
-        #region API Webseocket Commands
+        #region API Websocket Commands
         private void Login()
         {
             if (string.IsNullOrEmpty(Username) || string.IsNullOrEmpty(Password))

@@ -50,20 +50,20 @@ public class VirtualMixer
             JsonPropertyName = "mute"
         };
 
-        micInputs = new VirtualMixerMicInput[8];
-        for (int i = 0; i < 8; i++)
+        micInputs = new VirtualMixerMicInput[Device.NumMicInputs];
+        for (int i = 0; i < Device.NumMicInputs; i++)
         {
             micInputs[i] = new VirtualMixerMicInput(controller, $"{path}virtualMixer/micInput/{i}/", i);
         }
 
-        auxInputs = new VirtualMixerAuxInput[4];
-        for (int i = 0; i < 4; i++)
+        auxInputs = new VirtualMixerAuxInput[Device.NumAuxInputs];
+        for (int i = 0; i < Device.NumAuxInputs; i++)
         {
             auxInputs[i] = new VirtualMixerAuxInput(controller, $"{path}virtualMixer/auxInput/{i}/", i);
         }
         
-        playerInputs = new VirtualMixerPlayerInput[8];
-        for (int i = 0; i < 8; i++)
+        playerInputs = new VirtualMixerPlayerInput[Device.NumPlayerInputs];
+        for (int i = 0; i < Device.NumPlayerInputs; i++)
         {
             playerInputs[i] = new VirtualMixerPlayerInput(controller, $"{path}virtualMixer/playerInput/{i}/", i);
         }
