@@ -24,6 +24,8 @@ namespace Galladex.Discovery.MDNS
         /// <param name="interfaces">The network interfaces to use for discovery services.</param>
         public static void Init(params NetworkInterface[] interfaces)
         {
+            if (IsRunning)
+                StopDiscovery();
             networkInterfaces = interfaces;
             if (networkInterfaces == null || networkInterfaces.Length == 0)
                 networkInterfaces = NetworkInformation.GetAllActiveAdapters();

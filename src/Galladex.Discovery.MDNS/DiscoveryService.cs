@@ -255,18 +255,17 @@ namespace Galladex.Discovery.MDNS
                 return;
             }
 
-            if (queriedServices == null)
-                queriedServices = new List<DomainName>();
-            else
-                queriedServices.Clear();
+            var queried = new List<DomainName>();
 
             foreach (string service in services)
             {
-                queriedServices.Add(new DomainName(service));
+                queried.Add(new DomainName(service));
             }
 
+            queriedServices = queried;
             cache.Services = queriedServices;
             queryInterval = 1000;
+            queryTimer.Interval = queryInterval;
 
             int delay = RandomGenerator.Get(20, 120);
             await Task.Delay(delay).ConfigureAwait(false);
@@ -319,6 +318,8 @@ namespace Galladex.Discovery.MDNS
         /// </summary>
         private async Task RunQueryAsync()
         {
+            if (!IsRunning)
+                return;
             queryTimer.Start();
             Message message = new Message();
 

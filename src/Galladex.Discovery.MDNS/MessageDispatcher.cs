@@ -265,15 +265,15 @@ public class MessageDispatcher : LoggingRoot
     /// </summary>
     /// <param name="sm"></param>
     /// <returns></returns>
-    private Task<int> DispatchMessageAsync(ScheduledMessage sm)
+    private async Task<int> DispatchMessageAsync(ScheduledMessage sm)
     {
-        Task<int> task = Task.FromResult(0);
+        int sent = 0;
         bool sendUnicastResponse = sm.Message.Questions.Count == 0 && sm.Count == 1;
 
         try
         {
             if (dispatcher != null)
-                task = dispatcher.DispatchMessageAsync(sm.Message, sendUnicastResponse, sm.Recipient);
+                sent = await dispatcher.DispatchMessageAsync(sm.Message, sendUnicastResponse, sm.Recipient).ConfigureAwait(false);
 
             RaiseMessageSentEvent(sm.Id);
         }
@@ -282,6 +282,6 @@ public class MessageDispatcher : LoggingRoot
             LogException(ex.ToString());
         }
 
-        return task;
+        return sent;
     }
 }

@@ -115,7 +115,7 @@ public class RecentMessages
         int count = 0;
         foreach (var item in Messages.Where(x => x.Value < expired))
         {
-            if (Messages.TryRemove(item.Key, out _))
+            if (Messages.TryRemove(item))
                 count++;
         }
         return count;
