@@ -200,6 +200,7 @@ namespace Galladex.IXSeriesAPI
         private bool hasConnected = false;
         private CancellationTokenSource? cancellationTokenSource;
         private object eventLock = new();
+        private readonly object messageIdLock = new();
         #endregion
 
         internal IXData IXData => ixData;
@@ -595,8 +596,11 @@ namespace Galladex.IXSeriesAPI
 
         private int GetNextMessageId()
         {
-            if (messageId == int.MaxValue) messageId = 0;
-            return messageId++;
+            lock (messageIdLock)
+            {
+                if (messageId == int.MaxValue) messageId = 0;
+                return messageId++;
+            }
         }
 
         private void OnMessageReceived(object? sender, EventArgs<string> e)

@@ -300,7 +300,7 @@ internal class IXData : LoggingRoot
                 for (int i = 0; i < newValues.Count; i++)
                 {
                     if ((existingList[i] == null && newValues[i] != null) || 
-                        (existingList[i] != null && newValues[i] != null && !existingList[i].Equals(newValues[i])))
+                        (existingList[i] != null && !existingList[i].Equals(newValues[i])))
                     {
                         changedIndices.Add(true);
                         hasChanged = true;

@@ -39,7 +39,7 @@ namespace Galladex.IXSeriesAPI
 
 
         // Event raising
-        protected override void RaiseValueChangedWithIndexEvent(T value)
+        private new void RaiseValueChangedWithIndexEvent(T value)
         {
             EventHandler<Utilities.MatrixEventArgs<T>>? handler = null;
             lock (eventLock)

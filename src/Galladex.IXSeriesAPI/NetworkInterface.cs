@@ -55,7 +55,7 @@ namespace Galladex.IXSeriesAPI
             speedInMbit = new(controller)
             {
                 DBKey = $"{path}speedInMbit",
-                Formatter = v => v < 1000 ? $"{v} MBit" : $"{v / 1000} GBit",
+                Formatter = v => v < 1000 ? $"{v} MBit" : $"{v / 1000f} GBit",
             };
             isLinkUp = new(controller)
             {
