@@ -106,8 +106,11 @@ namespace Galladex.Transport
                 case NetworkInterfaceType.FastEthernetFx:
                 case NetworkInterfaceType.Wireless80211:
                 case NetworkInterfaceType.GigabitEthernet:
-                    if (adapter.GetIPProperties().GatewayAddresses.Count > 0)
-                        return adapter.GetIPProperties().GatewayAddresses[0].Address;
+                    foreach (GatewayIPAddressInformation gateway in adapter.GetIPProperties().GatewayAddresses)
+                    {
+                        if (gateway.Address.AddressFamily == AddressFamily.InterNetwork)
+                            return gateway.Address;
+                    }
                     break;
                 default: break;
             }

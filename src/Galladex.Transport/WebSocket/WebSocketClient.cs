@@ -58,9 +58,12 @@ namespace Galladex.Transport.WebSocket
 
         protected virtual void RaiseIsConnectedChangedEvent(bool isConnected)
         {
-            if (this.isConnected == isConnected)
-                return;
-            this.isConnected = isConnected;
+            lock (eventLock)
+            {
+                if (this.isConnected == isConnected)
+                    return;
+                this.isConnected = isConnected;
+            }
             EventHandler<EventArgs<bool>> isConnectedChanged;
             lock (eventLock)
             {
@@ -122,7 +125,7 @@ namespace Galladex.Transport.WebSocket
                 wsClient.Options.RemoteCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateServerCertificate);
             }
 
-            var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+            using var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
             linkedTokenSource.CancelAfter(timeout); // connection time limit
 
             var connectTask = wsClient.ConnectAsync(serverUri, linkedTokenSource.Token);
@@ -273,10 +276,12 @@ namespace Galladex.Transport.WebSocket
                 {
                     tcs.TrySetResult();
                 };
+                bool acquired = false;
 
                 try
                 {
                     await sendSemaphore.WaitAsync(cancellationToken);
+                    acquired = true;
                     MessageReceived += handler;
 
                     byte[] messageBuffer = Encoding.UTF8.GetBytes(item.Message);
@@ -288,7 +293,7 @@ namespace Galladex.Transport.WebSocket
                     // Wait for the response or timeout
                     if (item.ResponseTcs != null)
                     {
-                        var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+                        using var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
                         // Set up timeout task
                         linkedTokenSource.CancelAfter(item.Timeout);
                         var completedTask = await Task.WhenAny(tcs.Task, Task.Delay(item.Timeout, linkedTokenSource.Token));
@@ -309,19 +314,22 @@ namespace Galladex.Transport.WebSocket
                 }
                 catch (OperationCanceledException)
                 {
+                    item.ResponseTcs?.TrySetCanceled();
                     if (isConnected)
                         RaiseIsConnectedChangedEvent(false);
                 }
                 catch (Exception ex)
                 {
                     LogWarning($"{nameof(WebSocketClient)}: " + ex.Message);
+                    item.ResponseTcs?.TrySetCanceled();
                     if (isConnected)
                         RaiseIsConnectedChangedEvent(false);
                 }
                 finally
                 {
                     MessageReceived -= handler;
-                    sendSemaphore.Release();
+                    if (acquired)
+                        sendSemaphore.Release();
                 }
             }
         }
