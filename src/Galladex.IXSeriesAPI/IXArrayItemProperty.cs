@@ -37,7 +37,7 @@ namespace Galladex.IXSeriesAPI
         {
             if (value == null)
             {
-                throw new ArgumentNullException("Value cannot be null.");
+                throw new ArgumentNullException("value", "Value cannot be null.");
             }
 
             if (CoerceValue != null)

@@ -703,7 +703,7 @@ namespace Galladex.IXSeriesAPI
         public async Task Reboot()
         {
             await SendCommand("reboot", null);
-            if (AutoConnect)
+            if (AutoReconnect)
             {
                 RaiseDeviceStatusChangedEvent($"Device is rebooting. Attempting to reconnect.");
             }

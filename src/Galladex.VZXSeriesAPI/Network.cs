@@ -78,7 +78,7 @@ namespace Galladex.VZXSeriesAPI
 
 			mac = new VZXReadOnlyProperty<string>(controller) { DBKey = path + "network/mac", Formatter = v => v?.ToUpper() ?? string.Empty };
 
-			speed = new VZXReadOnlyProperty<int>(controller) { DBKey = path + "network/speedInMbit", Formatter = v => v < 1000 ? $"{v} MBit" : $"{v / 1000:F0} GBit" };
+			speed = new VZXReadOnlyProperty<int>(controller) { DBKey = path + "network/speedInMbit", Formatter = v => v < 1000 ? $"{v} MBit" : $"{v / 1000f} GBit" };
 
 			linkUp = new VZXReadOnlyProperty<bool>(controller) { DBKey = path + "network/isLinkUp" };
 

@@ -36,7 +36,7 @@ namespace Galladex.VZXSeriesAPI
         public override async Task SetValue(T value)
         {
             if (value == null)
-                throw new ArgumentNullException("Value cannot be null.");
+                throw new ArgumentNullException("value", "Value cannot be null.");
 
             if (CoerceValue != null)
                 value = CoerceValue(value);

@@ -100,6 +100,7 @@ namespace Galladex.VZXSeriesAPI
 
         #region Event Definitions & Invoker
         private object eventLock = new();
+        private readonly object messageIdLock = new();
 
         public event EventHandler<EventArgs<bool>> IsConnectedChanged
         {
@@ -543,8 +544,11 @@ namespace Galladex.VZXSeriesAPI
 
         private int GetNextMessageId()
         {
-            if (messageId == int.MaxValue) messageId = 0;
-            return messageId++;
+            lock (messageIdLock)
+            {
+                if (messageId == int.MaxValue) messageId = 0;
+                return messageId++;
+            }
         }
         #endregion
 
@@ -677,7 +681,7 @@ namespace Galladex.VZXSeriesAPI
         public async Task Reboot()
         {
             await SendCommand("reboot", null);
-            if (AutoConnect)
+            if (AutoReconnect)
             {
                 RaiseDeviceStatusChangedEvent("Device is rebooting. Attempting to reconnect.");
             }
