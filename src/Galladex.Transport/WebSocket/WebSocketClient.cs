@@ -58,15 +58,12 @@ namespace Galladex.Transport.WebSocket
 
         protected virtual void RaiseIsConnectedChangedEvent(bool isConnected)
         {
+            EventHandler<EventArgs<bool>> isConnectedChanged;
             lock (eventLock)
             {
                 if (this.isConnected == isConnected)
                     return;
                 this.isConnected = isConnected;
-            }
-            EventHandler<EventArgs<bool>> isConnectedChanged;
-            lock (eventLock)
-            {
                 isConnectedChanged = IsConnectedChanged;
             }
             if (isConnectedChanged == null)
